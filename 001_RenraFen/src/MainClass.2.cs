@@ -1,0 +1,15 @@
+using AppKit;
+using Foundation;
+
+namespace RenraFen
+{
+	static class MainClass
+	{
+		static void Main (string[] args)
+		{
+			NSApplication.Init ();
+			NSApplication.SharedApplication.Delegate = new AppDelegate ();
+			NSApplication.Main (args);
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using Rainbow.Private;
+using Rainbow.Util;
+using System;
+using System.Collections.Generic;
+
+namespace Rainbow.Model
+{
+    /// <summary>
+    /// This class defined result object for getTeamsPresenceState API callback
+    /// </summary>
+    [RainbowJsonAvoidParserAttribute]
+    public class TeamsPresenceStateResult
+    {
+        /// <summary>
+        /// Array of TeamsPresenceState for requested user's rainbow contact.
+        /// </summary>
+        public Dictionary<string, TeamsPresenceState> TeamsPresenceStates;
+    }
+}
