@@ -57,6 +57,8 @@ namespace Rainbow
         /// </summary>
         public SdkInternalError IncorrectUseError;
 
+        public bool Success => Type == SdkErrorType.NoError;
+
         /// <summary>
         /// Builds an error whose Type is NoError, which SdkResult treats as a success.
         /// </summary>

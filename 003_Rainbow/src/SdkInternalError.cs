@@ -198,7 +198,7 @@ namespace Rainbow
         /// Fills an error from the table entry for sdkInternalError and substitutes its
         /// placeholders by position.
         /// </summary>
-        public static SdkInternalError FromInternalError(SdkInternalErrorEnum sdkInternalError, string[] elementNamesForMsg)
+        public static SdkInternalError FromInternalError(SdkInternalErrorEnum sdkInternalError, params string[] elementNamesForMsg)
         {
             (SdkInternalErrorEnum SdkError, string ErrorMsg, string ErrorDetails) element =
                 SdkIncorrectUseErrorLists.Find(x => x.Item1 == sdkInternalError);

@@ -1,5 +1,6 @@
 using Rainbow.Model;
 using System;
+using CallForwardStatus = Rainbow.Model.HybridCallForwardStatus;
 
 namespace Rainbow.Events
 {

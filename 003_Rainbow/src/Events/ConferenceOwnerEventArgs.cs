@@ -1,5 +1,6 @@
 using Rainbow.Model;
 using System;
+using Participant = Rainbow.Model.ConferenceParticipant;
 
 namespace Rainbow.Events
 {

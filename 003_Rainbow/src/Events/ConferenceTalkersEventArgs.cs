@@ -1,5 +1,6 @@
 using Rainbow.Model;
 using System;
+using Talker = Rainbow.Model.ConferenceTalkerParticipant;
 using System.Collections.Generic;
 
 namespace Rainbow.Events

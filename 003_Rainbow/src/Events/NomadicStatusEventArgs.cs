@@ -1,5 +1,6 @@
 using Rainbow.Model;
 using System;
+using NomadicStatus = Rainbow.Model.HybridNomadicStatus;
 
 namespace Rainbow.Events
 {

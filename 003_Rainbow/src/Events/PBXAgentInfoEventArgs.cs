@@ -1,5 +1,6 @@
 using Rainbow.Model;
 using System;
+using PbxAgentInfo = Rainbow.Model.HybridPbxAgentInfo;
 
 namespace Rainbow.Events
 {

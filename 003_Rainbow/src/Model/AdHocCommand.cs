@@ -10,7 +10,7 @@ namespace Rainbow.Model
     /// the public model; the JSON parser skips it, as with the other message models.
     /// </summary>
     [RainbowJsonAvoidParser]
-    internal class AdHocCommand
+    public class AdHocCommand
     {
         #region Public properties
 

@@ -71,6 +71,15 @@ namespace Rainbow.Model
         #region Conversion Methods
 
         /// <summary>
+        /// Same as FromJson: false (and null) when the node gives no Alert.
+        /// </summary>
+        public static bool TryJsonParse(JSONNode jsonNode, out Alert alert)
+        {
+            alert = FromJson(jsonNode);
+            return alert != null;
+        }
+
+        /// <summary>
         /// Parses the text and then converts it. When nodeName is given, the alert is read from
         /// that child of the root object.
         /// </summary>

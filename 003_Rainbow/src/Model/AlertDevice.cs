@@ -80,6 +80,15 @@ namespace Rainbow.Model
         #region Conversion Methods
 
         /// <summary>
+        /// Same as FromJson: false (and null) when the node gives no AlertDevice.
+        /// </summary>
+        public static bool TryJsonParse(JSONNode jsonNode, out AlertDevice alertDevice)
+        {
+            alertDevice = FromJson(jsonNode);
+            return alertDevice != null;
+        }
+
+        /// <summary>
         /// Parses the text and delegates to the node overload. A nodeName selects a child object of
         /// the root to read from.
         /// </summary>

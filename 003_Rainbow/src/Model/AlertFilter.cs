@@ -33,6 +33,15 @@ namespace Rainbow.Model
 
         #region Conversion Methods
 
+        /// <summary>
+        /// Same as FromJson: false (and null) when the node gives no AlertFilter.
+        /// </summary>
+        public static bool TryJsonParse(JSONNode jsonNode, out AlertFilter alertFilter)
+        {
+            alertFilter = FromJson(jsonNode);
+            return alertFilter != null;
+        }
+
         public static AlertFilter FromJson(string jsonString, string nodeName = null)
         {
             return FromJson(JSON.Parse(jsonString), nodeName);

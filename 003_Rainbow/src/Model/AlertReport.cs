@@ -29,6 +29,15 @@ namespace Rainbow.Model
         #region Conversion Methods
 
         /// <summary>
+        /// Same as FromJson: false (and null) when the node gives no AlertReportDetails.
+        /// </summary>
+        public static bool TryJsonParse(JSONNode jsonNode, out AlertReportDetails alertReportDetails)
+        {
+            alertReportDetails = FromJson(jsonNode);
+            return alertReportDetails != null;
+        }
+
+        /// <summary>
         /// Uses 'new' to hide the summary parser, so the result type depends on which class name
         /// the call uses.
         /// </summary>
@@ -154,6 +163,15 @@ namespace Rainbow.Model
 
 
         #region Conversion Methods
+
+        /// <summary>
+        /// Same as FromJson: false (and null) when the node gives no AlertReportSummary.
+        /// </summary>
+        public static bool TryJsonParse(JSONNode jsonNode, out AlertReportSummary alertReportSummary)
+        {
+            alertReportSummary = FromJson(jsonNode);
+            return alertReportSummary != null;
+        }
 
         public static AlertReportSummary FromJson(string jsonString, string nodeName = null)
         {

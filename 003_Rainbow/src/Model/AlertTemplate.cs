@@ -63,6 +63,15 @@ namespace Rainbow.Model
         #region Json processing
 
         /// <summary>
+        /// Same as FromJson: false (and null) when the node gives no AlertTemplate.
+        /// </summary>
+        public static bool TryJsonParse(JSONNode jsonNode, out AlertTemplate alertTemplate)
+        {
+            alertTemplate = FromJson(jsonNode);
+            return alertTemplate != null;
+        }
+
+        /// <summary>
         /// Deserialize a JSON string
         /// </summary>
         /// <param name="jsonString"></param>

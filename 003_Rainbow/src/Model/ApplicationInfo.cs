@@ -55,6 +55,15 @@ namespace Rainbow.Model
         #region Json processing
 
         /// <summary>
+        /// Same as FromJson: false (and null) when the node gives no ApplicationInfo.
+        /// </summary>
+        public static bool TryJsonParse(JSONNode jsonNode, out ApplicationInfo applicationInfo)
+        {
+            applicationInfo = FromJson(jsonNode);
+            return applicationInfo != null;
+        }
+
+        /// <summary>
         /// Deserialize a JSON string
         /// </summary>
         /// <param name="jsonString"></param>

@@ -78,6 +78,15 @@ namespace Rainbow.Model
         #region Json processing
 
         /// <summary>
+        /// Same as FromJson: false (and null) when the node gives no AuthenticationSSOUrl.
+        /// </summary>
+        public static bool TryJsonParse(JSONNode jsonNode, out AuthenticationSSOUrl authenticationSSOUrl)
+        {
+            authenticationSSOUrl = FromJson(jsonNode);
+            return authenticationSSOUrl != null;
+        }
+
+        /// <summary>
         /// Deserialize a JSON string
         /// </summary>
         /// <param name="jsonString"></param>

@@ -109,6 +109,15 @@ namespace Rainbow.Model
             return stringInfos;
         }
 
+        /// <summary>
+        /// Same as FromJson: false (and null) when the node gives no Bot.
+        /// </summary>
+        public static bool TryJsonParse(JSONNode jsonNode, out Bot bot)
+        {
+            bot = FromJson(jsonNode);
+            return bot != null;
+        }
+
         public static Bot FromJson(string jsonString, string nodeName = null)
         {
             return FromJson(JSON.Parse(jsonString), nodeName);

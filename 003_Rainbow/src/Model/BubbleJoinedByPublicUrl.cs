@@ -17,6 +17,15 @@ namespace Rainbow.Model
         [Private.RainbowJsonSpecificName("HasAlreadyJoinThisRoom")]
         public bool HasAlreadyJoinThisBubble { get; set; }
 
+        /// <summary>
+        /// Same as FromJson: false (and null) when the node gives no BubbleJoinedByPublicUrl.
+        /// </summary>
+        public static bool TryJsonParse(JSONNode jsonNode, out BubbleJoinedByPublicUrl bubbleJoinedByPublicUrl)
+        {
+            bubbleJoinedByPublicUrl = FromJson(jsonNode);
+            return bubbleJoinedByPublicUrl != null;
+        }
+
         public static BubbleJoinedByPublicUrl FromJson(string jsonString, string nodeName = null)
         {
             return FromJson(JSON.Parse(jsonString), nodeName);

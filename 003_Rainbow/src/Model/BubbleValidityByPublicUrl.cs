@@ -24,6 +24,15 @@ namespace Rainbow.Model
         public string InvitingLastName { get; set; }
         public string InvitingCompanyName { get; set; }
 
+        /// <summary>
+        /// Same as FromJson: false (and null) when the node gives no BubbleValidityByPublicUrl.
+        /// </summary>
+        public static bool TryJsonParse(JSONNode jsonNode, out BubbleValidityByPublicUrl bubbleValidityByPublicUrl)
+        {
+            bubbleValidityByPublicUrl = FromJson(jsonNode);
+            return bubbleValidityByPublicUrl != null;
+        }
+
         public static BubbleValidityByPublicUrl FromJson(string jsonString, string nodeName = null)
         {
             return FromJson(JSON.Parse(jsonString), nodeName);

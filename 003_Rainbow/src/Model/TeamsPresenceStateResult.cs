@@ -1,5 +1,5 @@
 using Rainbow.Private;
-using Rainbow.Util;
+using static Rainbow.Util;
 using System;
 using System.Collections.Generic;
 
