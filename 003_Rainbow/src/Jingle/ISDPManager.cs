@@ -141,7 +141,7 @@ namespace Rainbow.Jingle
 
         #region Public members
 
-        public static List<XmlNode> SearchNodes(XmlElement xmlElement, string nodeSyntax, bool directSubNode)
+        public static List<XmlNode> SearchNodes(XmlElement xmlElement, string nodeSyntax, bool directSubNode = true)
         {
             if (string.IsNullOrEmpty(nodeSyntax))
                 return new List<XmlNode>();
