@@ -5,7 +5,8 @@ set -euo pipefail
 dir="$(cd "$(dirname "$0")" && pwd)/certs"
 crt="$dir/localhost.crt"
 key="$dir/localhost.key"
-trusted=/usr/local/share/ca-certificates/norsalor-standin-localhost.crt
+# One trusted file per checkout, so that several checkouts on a machine keep their own.
+trusted=/usr/local/share/ca-certificates/norsalor-standin-$(printf %s "$dir" | md5sum | cut -c1-8).crt
 
 if [ ! -f "$crt" ] || [ ! -f "$key" ]; then
     mkdir -p "$dir"

@@ -49,12 +49,12 @@ namespace Sharp.Xmpp.Client
         private int disconnectRaised;
 
         // Stream management: asked for by EnableStreamManagement, active once the server enabled
-        // or resumed it on this stream. The counters are those of XEP-0198 (h).
+        // or resumed it on this stream. The counters are those of XEP-0198 (h): the stanzas we
+        // handled, and those of ours the server acknowledged.
         private bool streamManagementEnabled;
         private volatile bool streamManagementActive;
         private string resumeId = "";
         private uint stanzasReceived;
-        private uint stanzasSent;
         private uint stanzasSentHandled;
 
         public WebProxy WebProxy { get; set; }
@@ -227,7 +227,7 @@ namespace Sharp.Xmpp.Client
                 var answer = await ReadAsync(token);
                 if (answer.LocalName == "resumed")
                 {
-                    stanzasSent = stanzasSentHandled = uint.Parse(answer.GetAttribute("h"));
+                    stanzasSentHandled = uint.Parse(answer.GetAttribute("h"));
                     streamManagementActive = true;
                     Raise(StreamManagementResumed);
                     return;
@@ -253,7 +253,7 @@ namespace Sharp.Xmpp.Client
                 if (answer.LocalName == "enabled")
                 {
                     resumeId = answer.GetAttribute("id");
-                    stanzasReceived = stanzasSent = stanzasSentHandled = 0;
+                    stanzasReceived = stanzasSentHandled = 0;
                     streamManagementActive = true;
                 }
                 else
@@ -375,7 +375,7 @@ namespace Sharp.Xmpp.Client
         }
 
         /// <summary>
-        /// Sends a stanza; under stream management it is counted and an ack is asked for.
+        /// Sends a stanza; under stream management an ack is asked for after it.
         /// </summary>
         private async Task<bool> SendAsync(XmlElement stanza)
         {
@@ -386,10 +386,7 @@ namespace Sharp.Xmpp.Client
             {
                 await current.SendAsync(stanza.OuterXml);
                 if (streamManagementActive)
-                {
-                    stanzasSent++;
                     await current.SendAsync(Xml.Element("r", SmNs).OuterXml);
-                }
                 return true;
             }
             catch (Exception ex)
