@@ -4,8 +4,8 @@ using Microsoft.Extensions.Logging.Abstractions;
 namespace Sharp.Xmpp
 {
     /// <summary>
-    /// Holds the ILoggerFactory of the XMPP library (set by the SDK); its loggers write nothing
-    /// until a factory is set.
+    /// Holder of the ILoggerFactory the library creates its loggers with. It writes nothing until
+    /// the SDK sets a factory; loggers created before Set keep the previous one.
     /// </summary>
     public static class LogFactory
     {
@@ -23,7 +23,7 @@ namespace Sharp.Xmpp
 
         public static ILogger CreateLogger<T>()
         {
-            return factory.CreateLogger(typeof(T).ToString());
+            return CreateLogger(typeof(T).ToString());
         }
     }
 }
