@@ -4,6 +4,7 @@ using Rainbow.Enums;
 using Rainbow.Events;
 using Rainbow.Model;
 using Rainbow.SimpleJSON;
+using Rainbow.Private;
 
 using Message = Rainbow.Model.Message;
 using Environment = Rainbow.Model.Environment;

@@ -2,15 +2,12 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Ext;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Rainbow.Delegates;
-using Rainbow.Diagnostics;
 using Rainbow.Enums;
-using Rainbow.Medias;
 using Rainbow.Model;
 using Rainbow.Private;
 using Rainbow.SimpleJSON;
@@ -1133,7 +1130,7 @@ namespace Rainbow
             }));
             if (sdkResult.Success)
             {
-                ContactsListData contactsListData = ContactsListData.FromJson(inRoster: false, sdkResult.Data);
+                ContactsListData contactsListData = ContactsListData.FromJson(formatFull: false, sdkResult.Data);
                 if (contactsListData != null)
                 {
                     foreach (Contact datum in contactsListData.Data)
@@ -1171,7 +1168,7 @@ namespace Rainbow
             }));
             if (sdkResult.Success)
             {
-                ContactsListData contactsListData = ContactsListData.FromJson(inRoster: false, sdkResult.Data);
+                ContactsListData contactsListData = ContactsListData.FromJson(formatFull: false, sdkResult.Data);
                 if (contactsListData != null)
                 {
                     foreach (Contact datum in contactsListData.Data)
@@ -2014,7 +2011,7 @@ namespace Rainbow
                 directoryContact.CompanyId = null;
             }
 
-            return await administration.CreateOrUpdateDirectoryContactAsync(isPost: true, directoryContact);
+            return await administration.CreateOrUpdateDirectoryContactAsync(create: true, directoryContact);
         }
 
         /// <summary>
@@ -2027,7 +2024,7 @@ namespace Rainbow
                 directoryContact.CompanyId = null;
             }
 
-            return await administration.CreateOrUpdateDirectoryContactAsync(isPost: false, directoryContact);
+            return await administration.CreateOrUpdateDirectoryContactAsync(create: false, directoryContact);
         }
 
         public async Task<SdkResult<bool>> DeleteDirectoryContactAsync(DirectoryContact directoryContact)
@@ -2592,7 +2589,7 @@ namespace Rainbow
             }, interruptIfNoConnexion: !usedInInitializationProcess);
             if (sdkResult.Success)
             {
-                ContactsListData contactsListData = ContactsListData.FromJson(inRoster: true, sdkResult.Data);
+                ContactsListData contactsListData = ContactsListData.FromJson(formatFull: true, sdkResult.Data);
                 if (contactsListData != null)
                 {
                     List<Contact> data = contactsListData.Data;
@@ -2669,7 +2666,7 @@ namespace Rainbow
             }, interruptIfNoConnexion: false);
             if (sdkResult.Success)
             {
-                Contact contact = Contact.FromJson(inRoster: true, sdkResult.Data, "data");
+                Contact contact = Contact.FromJson(formatFull: true, sdkResult.Data, "data");
                 if (contact != null)
                 {
                     try
@@ -2721,7 +2718,7 @@ namespace Rainbow
             }, interruptIfNoConnexion: !usedInInitializationProcess);
             if (sdkResult.Success)
             {
-                Contact contact = Contact.FromJson(inRoster: true, sdkResult.Data, "data");
+                Contact contact = Contact.FromJson(formatFull: true, sdkResult.Data, "data");
                 if (contact != null)
                 {
                     if (contactId == currentContactId)
@@ -2793,7 +2790,7 @@ namespace Rainbow
             }, interruptIfNoConnexion: !usedInInitializationProcess);
             if (sdkResult.Success)
             {
-                Contact contact = Contact.FromJson(inRoster: true, sdkResult.Data, "data");
+                Contact contact = Contact.FromJson(formatFull: true, sdkResult.Data, "data");
                 if (contact != null)
                 {
                     AddContactToCache(contact, mustBeInRoster);
@@ -3197,7 +3194,7 @@ namespace Rainbow
             SdkResult<string> sdkResult = await Util.RestRequestAsync(application.HttpClient, apiUrl, method, json, null, "application/json", queryParameters);
             if (sdkResult.Success)
             {
-                ContactsListData contactsListData = ContactsListData.FromJson(inRoster: false, sdkResult.Data);
+                ContactsListData contactsListData = ContactsListData.FromJson(formatFull: false, sdkResult.Data);
                 if (contactsListData != null)
                 {
                     contactsListData.Data.Sort(comparers.ContactComparer);
@@ -3231,7 +3228,7 @@ namespace Rainbow
             SdkResult<string> sdkResult = await Util.RestRequestAsync(application.HttpClient, apiUrl, method, json, null, "application/json", dictionary);
             if (sdkResult.Success)
             {
-                ContactsListData contactsListData = ContactsListData.FromJson(inRoster: false, sdkResult.Data);
+                ContactsListData contactsListData = ContactsListData.FromJson(formatFull: false, sdkResult.Data);
                 if (contactsListData != null)
                 {
                     contactsListData.Data.Sort(comparers.ContactComparer);
@@ -3268,7 +3265,7 @@ namespace Rainbow
             SdkResult<string> sdkResult = await Util.RestRequestAsync(application.HttpClient, apiUrl, method, null, null, "application/json", dictionary);
             if (sdkResult.Success)
             {
-                ContactsListData contactsListData = ContactsListData.FromJson(inRoster: false, sdkResult.Data);
+                ContactsListData contactsListData = ContactsListData.FromJson(formatFull: false, sdkResult.Data);
                 if (contactsListData != null)
                 {
                     contactsListData.Data.Sort(comparers.ContactComparer);
@@ -3398,7 +3395,7 @@ namespace Rainbow
                     return new SdkResult<Contact>((Contact)null);
                 }
 
-                Contact contact = Contact.FromJson(inRoster: false, sdkResult.Data, "data");
+                Contact contact = Contact.FromJson(formatFull: false, sdkResult.Data, "data");
                 if (contact != null)
                 {
                     return new SdkResult<Contact>(contact);

@@ -20,6 +20,8 @@ namespace Rainbow.Delegates
 
     public delegate void ContactDelegate(Contact contact);
 
+    public delegate void PresenceDelegate(Presence presence);
+
     public delegate void ContactsListDelegate(List<Contact> contacts);
 
     public delegate void AvatarUpdatedDelegate(Peer peer, bool avatarAvailable);

@@ -9,11 +9,9 @@ using Microsoft.Extensions.Logging;
 using Rainbow.Enums;
 using Rainbow.Events;
 using Rainbow.Model;
-using Rainbow.Services.Bubbles;
 
 using Rainbow.Delegates;
 using System.Xml;
-using Rainbow.Consts;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Text.Json;
@@ -22,6 +20,7 @@ using System.Text.Json.Nodes;
 using System.Linq.Expressions;
 using Rainbow.SimpleJSON;
 using Rainbow.Private;
+using XmlElementEventArgs = Sharp.Xmpp.Core.XmlElementEventArgs;
 
 
 namespace Rainbow
@@ -572,7 +571,7 @@ namespace Rainbow
 		#region Internal API ========================================================================
 		internal HubTelephony(Application application)
 		{	
-			log = LogFactory.CreateLogger<Rainbow.HybridTelephony>(application.LoggerPrefix);
+			log = LogFactory.CreateLogger<Rainbow.HubTelephony>(application.LoggerPrefix);
 			this.application = application;
 			this.xmpp = application.GetXmpp();
 

@@ -12,6 +12,8 @@ using Rainbow.SimpleJSON;
 using Sharp.Xmpp.Core;
 using Sharp.Xmpp.Extensions;
 using Sharp.Xmpp.Im;
+using Message = Rainbow.Model.Message;
+using ReceiptType = Sharp.Xmpp.Extensions.ReceiptType;
 
 namespace Rainbow
 {

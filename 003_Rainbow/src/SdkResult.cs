@@ -30,9 +30,9 @@ namespace Rainbow
         /// </summary>
         public bool Success => Result == null || Result.Type == SdkErrorType.NoError;
 
-        public SdkResult(T value)
+        public SdkResult(T result)
         {
-            Data = value;
+            Data = result;
             Result = null;
             CheckResultForBooleanType();
         }

@@ -64,6 +64,14 @@ namespace Rainbow
             list.Insert(index < 0 ? list.Count : index, item);
         }
 
+        /// <summary>
+        /// Inserts the item before the first one that sorts after it (their own order).
+        /// </summary>
+        public static void InsertSorted<T>(this List<T> list, T item) where T : IComparable<T>
+        {
+            InsertSorted(list, item, Comparer<T>.Default);
+        }
+
         public static string GetGUID() => Guid.NewGuid().ToString();
 
         public static int RandomNext(int maxValue) => Random.Shared.Next(Math.Max(0, maxValue));
@@ -91,6 +99,23 @@ namespace Rainbow
                 return jid;
             int index = jid.IndexOf('@');
             return index < 0 ? jid : jid.Substring(0, index);
+        }
+
+        /// <summary>
+        /// The presence level of an XMPP availability: "online", "away", "chat", "dnd", "xa", and
+        /// "unavailable" for an offline (unavailable) presence.
+        /// </summary>
+        public static string AvailabilityToString(Sharp.Xmpp.Im.Availability availability)
+        {
+            return availability == Sharp.Xmpp.Im.Availability.Offline ? "unavailable" : availability.ToString().ToLowerInvariant();
+        }
+
+        /// <summary>
+        /// The presence as a log text at the level of details ("small", "medium", "full").
+        /// </summary>
+        public static string SerializePresence(Model.Presence presence, string details)
+        {
+            return presence?.ToLogString(details) ?? "null";
         }
 
         /// <summary>

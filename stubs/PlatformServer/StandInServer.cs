@@ -83,6 +83,7 @@ namespace Norsalor.Stubs.PlatformServer
                 using var socket = await context.WebSockets.AcceptWebSocketAsync(subProtocol);
                 await new XmppSession(xmpp, context, socket).RunAsync();
             });
+            RestRoutes.Map(app, data);
             OperatorRoutes.Map(app, data, xmpp);
 
             await app.StartAsync();

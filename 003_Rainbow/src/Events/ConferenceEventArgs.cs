@@ -1,5 +1,6 @@
 using Rainbow.Model;
 using System;
+using Conference = Rainbow.Model.ConferenceDetails;
 
 namespace Rainbow.Events
 {

@@ -1,6 +1,8 @@
 using System;
 using Rainbow;
 using Rainbow.Model;
+using PresenceInfo = Rainbow.Model.Presence;
+using PresenceCalendar = Rainbow.Model.CalendarState;
 
 namespace Rainbow.Events
 {

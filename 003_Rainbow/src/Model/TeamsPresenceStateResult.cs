@@ -9,7 +9,7 @@ namespace Rainbow.Model
     /// This class defined result object for getTeamsPresenceState API callback
     /// </summary>
     [RainbowJsonAvoidParserAttribute]
-    public class TeamsPresenceStateResult
+    public class TeamsPresenceStatesResult
     {
         /// <summary>
         /// Array of TeamsPresenceState for requested user's rainbow contact.

@@ -13,7 +13,6 @@ using Rainbow.Enums;
 using System.Security.Authentication;
 using System.Diagnostics.Contracts;
 using System.Web;
-using Rainbow.Common;
 using Sharp.Xmpp;
 using Sharp.Xmpp.Client;
 using Sharp.Xmpp.Core;
@@ -21,6 +20,7 @@ using Sharp.Xmpp.Extensions;
 using Sharp.Xmpp.Im;
 using Sharp.Xmpp.Tls;
 using Sharp.Xmpp.Tools;
+using MessageType = Sharp.Xmpp.Im.MessageType;
 
 namespace Rainbow.Private
 {
@@ -619,7 +619,7 @@ namespace Rainbow.Private
                 forwarded.AppendChild(doc.ImportNode(message.OriginalXmppMessage, true));
             }
 
-            if (message.Urgency != Urgency.None)
+            if (message.Urgency != MessageUrgencyType.Std)
             {
                 var headers = doc.CreateElement("headers", "http://jabber.org/protocol/shim");
                 xmlElement.AppendChild(headers);

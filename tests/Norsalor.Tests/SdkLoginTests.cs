@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Rainbow;
+using Rainbow.Model;
+using Xunit;
+
+namespace Norsalor.Tests
+{
+    /// <summary>
+    /// The SDK's login, logout and reconnection through AutoReconnection against the stand-in
+    /// server.
+    /// </summary>
+    [Collection("PlatformServer")]
+    public class SdkLoginTests
+    {
+        private readonly PlatformServerFixture fixture;
+
+        public SdkLoginTests(PlatformServerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        private Application NewApplication()
+        {
+            var application = new Application(Path.Combine(Path.GetTempPath(), "norsalor-tests", Guid.NewGuid().ToString("N")));
+            application.SetApplicationInfo("app-test-1", "app-secret-1");
+            application.SetHostInfo(fixture.Server.Host);
+            return application;
+        }
+
+        /// <summary>
+        /// How many XMPP sessions the user has on the server (a stanza pushed to each).
+        /// </summary>
+        private async Task<int> SessionsAsync(string user)
+        {
+            var answer = await fixture.Operator.PostAsJsonAsync($"{user}/stanzas", new { stanza = "<message type='headline'/>" });
+            return (int)(await answer.Content.ReadFromJsonAsync<JsonObject>())["sessions"];
+        }
+
+        private static async Task WaitForAsync(Func<bool> condition)
+        {
+            for (var i = 0; i < 300 && !condition(); i++)
+                await Task.Delay(50);
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public async Task PasswordAndTokenLoginsOpenTheSessionAndLogoutClosesIt()
+        {
+            var application = NewApplication();
+            var result = await application.LoginAsync("alice@example.test", "Alice-pass-1").WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.True(result.Success, result.Result?.ToString());
+            Assert.True(application.IsConnected());
+            Assert.Equal(1, await SessionsAsync("user-alice"));
+            Assert.Equal("#2a6ebb", application.GetContacts().GetCompany().CustomData["mainColor"]);
+
+            Assert.True((await application.LogoutAsync()).Success);
+            Assert.False(application.IsConnected());
+            await WaitForAsync(() => SessionsAsync("user-alice").Result == 0);
+
+            result = await application.LoginWithTokenAsync("alice-activation-key-1").WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.True(result.Success, result.Result?.ToString());
+            Assert.True(application.IsConnected());
+            Assert.Equal(1, await SessionsAsync("user-alice"));
+            await application.LogoutAsync();
+        }
+
+        [Theory]
+        [InlineData("password")]
+        [InlineData("token")]
+        public async Task AWrongPasswordOrAnUnknownTokenIsRefusedWith401(string credential)
+        {
+            var application = NewApplication();
+            var result = await (credential == "password"
+                ? application.LoginAsync("bob@example.test", "wrong")
+                : application.LoginWithTokenAsync("unknown-token")).WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.False(result.Success);
+            Assert.Equal(401, result.Result.HttpStatusCode);
+            Assert.False(application.IsConnected());
+        }
+
+        [Fact]
+        public async Task AfterTheServerCutTheSessionTheSdkReconnects()
+        {
+            var application = NewApplication();
+            var states = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            application.ConnectionStateChanged += state => states.Enqueue(state.Status);
+            Assert.True((await application.LoginAsync("bob@example.test", "Bob-pass-1").WaitAsync(TimeSpan.FromSeconds(30))).Success);
+
+            states.Clear();
+            await fixture.CutAsync("user-bob");
+            await WaitForAsync(() => states.Contains("disconnected") && application.IsConnected());
+            Assert.Equal(1, await SessionsAsync("user-bob"));
+            await application.LogoutAsync();
+        }
+    }
+}
