@@ -177,7 +177,6 @@ namespace Rainbow
         {
             this.hostName = hostName ?? "";
             baseUrl = "https://" + this.hostName + "/";
-            httpConfigurationUpdated = true;
         }
 
         public string GetHostName() => hostName;

@@ -911,9 +911,8 @@ namespace Rainbow
                             return; // No connection available.
                         }
 
-                        // With MaxNbAttempts set to -1 this comparison is always true, so the
-                        // service stops on the first attempt that reaches this point.
-                        if (CurrentNbAttempts >= MaxNbAttempts)
+                        // MaxNbAttempts -1 sets no limit: attempts go on until Cancel().
+                        if (MaxNbAttempts >= 0 && CurrentNbAttempts >= MaxNbAttempts)
                         {
                             log.LogInformation("[TryNewConnection] Max Nb attempts reached");
                             Util.RaiseEvent(() => MaxNbAttemptsReached, application);

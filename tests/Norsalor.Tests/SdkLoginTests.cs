@@ -83,10 +83,14 @@ namespace Norsalor.Tests
             Assert.False(application.IsConnected());
         }
 
+        /// <summary>
+        /// With no limit of attempts (MaxNbAttempts -1), as a notifier keeps its connection.
+        /// </summary>
         [Fact]
         public async Task AfterTheServerCutTheSessionTheSdkReconnects()
         {
             var application = NewApplication();
+            application.GetAutoReconnection().MaxNbAttempts = -1;
             var states = new System.Collections.Concurrent.ConcurrentQueue<string>();
             application.ConnectionStateChanged += state => states.Enqueue(state.Status);
             Assert.True((await application.LoginAsync("bob@example.test", "Bob-pass-1").WaitAsync(TimeSpan.FromSeconds(30))).Success);
