@@ -11,7 +11,9 @@ using System.IO;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Reflection;
+using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Rainbow.Delegates;
@@ -45,8 +47,9 @@ namespace Rainbow
 
         /// <summary>
         /// Headers of every request of the main HttpClient: the session's Bearer token once logged.
+        /// Replaced, never changed, so that a request reading it meets no change.
         /// </summary>
-        internal readonly Dictionary<string, string> defaultHeaders = new Dictionary<string, string>();
+        internal Dictionary<string, string> defaultHeaders = new Dictionary<string, string>();
 
         private readonly IniFileParser iniFileParser;
         private readonly HttpClient secondaryHttpClient;
@@ -75,6 +78,7 @@ namespace Rainbow
         private SdkError tokenRefusal;
         private TaskCompletionSource<SdkResult<bool>> eventPipeLogin;
         private ConnectionState connectionState = new ConnectionState("disconnected", "info");
+        private readonly object lockConnectionState = new object();
 
         internal string LoggerPrefix { get; }
 
@@ -411,8 +415,7 @@ namespace Rainbow
         private void SetSessionToken(ApplicationToken applicationToken)
         {
             SaveApplicationToken(applicationToken);
-            lock (defaultHeaders)
-                defaultHeaders["Authorization"] = "Bearer " + applicationToken.Token;
+            defaultHeaders = new Dictionary<string, string> { ["Authorization"] = "Bearer " + applicationToken.Token };
         }
 
         internal async Task<SdkResult<bool>> CommonLoginAsync(bool loginToEventPipe, string login, string password)
@@ -488,11 +491,20 @@ namespace Rainbow
                 return new SdkResult<bool>(SdkInternalError.FromInternalError(SdkInternalErrorEnum.NOT_CONNECTED_OR_NOT_INITIALIZED, "LoginToEventPipeAsync"));
 
             var login = TaskCompletionSourceExtensions.CreateAsyncTaskSource<SdkResult<bool>>();
-            eventPipeLogin = login;
+            EndEventPipeLogin(login, "Replaced by a new login");
             await ConnectionStatusChangedForEventPipeAsync(new ConnectionState("connecting", "info"));
             xmpp.Login(hostName, jid.Substring(jid.IndexOf('@') + 1), jid, loggedInUser.Jid_password, Restrictions.StreamManagement,
                 streamManagement.ResumeId ?? "", streamManagement.LastStanzasReceivedHandled, streamManagement.LastStanzasSentHandled);
             return await login.Task;
+        }
+
+        /// <summary>
+        /// The event-pipe login waited for gives way to next (or to none): it fails for the reason.
+        /// </summary>
+        private void EndEventPipeLogin(TaskCompletionSource<SdkResult<bool>> next, string reason)
+        {
+            Interlocked.Exchange(ref eventPipeLogin, next)?.TrySetResult(
+                new SdkResult<bool>(SdkInternalError.FromInternalError(SdkInternalErrorEnum.OPERATION_FAILED, reason, "LoginToEventPipeAsync")));
         }
 
         internal async Task<SdkResult<bool>> RenewTokenAsync()
@@ -526,9 +538,8 @@ namespace Rainbow
             if (restConnectionState.Status == "connected")
                 result = await Util.RestRequestAsBooleanAsync(HttpClient, ROUTE_LOGOUT, "GET", interruptIfNoConnexion: false);
 
-            lock (defaultHeaders)
-                defaultHeaders.Remove("Authorization");
-            eventPipeLogin?.TrySetResult(new SdkResult<bool>(SdkInternalError.FromInternalError(SdkInternalErrorEnum.OPERATION_FAILED, "Logout", "LoginToEventPipeAsync")));
+            defaultHeaders = new Dictionary<string, string>();
+            EndEventPipeLogin(null, "Logout");
             xmpp.CloseXmppClient();
             streamManagement.ResumeId = "";
             SaveResumeInfoInIniFile("", 0, 0);
@@ -593,7 +604,7 @@ namespace Rainbow
         private void UpdateConnectionState(ConnectionState changed)
         {
             ConnectionState state;
-            lock (defaultHeaders)
+            lock (lockConnectionState)
             {
                 string status = IsConnected() ? "connected" : changed.Status == "disconnected" ? "disconnected" : "connecting";
                 if (status != "disconnected" && status == connectionState.Status)

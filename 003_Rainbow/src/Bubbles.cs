@@ -34,8 +34,7 @@ namespace Rainbow
         /// </summary>
         public Bubble GetBubbleById(string bubbleId)
         {
-            lock (bubblesById)
-                return bubbleId != null && bubblesById.TryGetValue(bubbleId, out Bubble bubble) ? bubble : null;
+            return Util.GetLockedValue(bubblesById, bubbleId);
         }
 
         /// <summary>

@@ -44,8 +44,7 @@ namespace Rainbow
         /// </summary>
         public Conversation GetConversationByConversationId(string conversationId)
         {
-            lock (conversationsById)
-                return conversationId != null && conversationsById.TryGetValue(conversationId, out Conversation conversation) ? conversation : null;
+            return Util.GetLockedValue(conversationsById, conversationId);
         }
 
         /// <summary>

@@ -46,8 +46,7 @@ namespace Rainbow
 
         internal MessagesPool GetMessagesPoolByMamQueryId(string queryId)
         {
-            lock (messagesPoolsByMamQueryId)
-                return queryId != null && messagesPoolsByMamQueryId.TryGetValue(queryId, out MessagesPool pool) ? pool : null;
+            return Util.GetLockedValue(messagesPoolsByMamQueryId, queryId);
         }
 
         /// <summary>

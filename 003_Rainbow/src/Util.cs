@@ -72,6 +72,16 @@ namespace Rainbow
             InsertSorted(list, item, Comparer<T>.Default);
         }
 
+        /// <summary>
+        /// The value of the key, read under the dictionary's lock; default for a null or unknown
+        /// key.
+        /// </summary>
+        public static TValue GetLockedValue<TKey, TValue>(Dictionary<TKey, TValue> dictionary, TKey key)
+        {
+            lock (dictionary)
+                return key != null && dictionary.TryGetValue(key, out TValue value) ? value : default;
+        }
+
         public static string GetGUID() => Guid.NewGuid().ToString();
 
         public static int RandomNext(int maxValue) => Random.Shared.Next(Math.Max(0, maxValue));
