@@ -41,11 +41,11 @@ namespace Norsalor.Tests
             return (int)(await answer.Content.ReadFromJsonAsync<JsonObject>())["sessions"];
         }
 
-        private static async Task WaitForAsync(Func<bool> condition)
+        private static async Task WaitForAsync(Func<Task<bool>> condition)
         {
-            for (var i = 0; i < 300 && !condition(); i++)
+            for (var i = 0; i < 300 && !await condition(); i++)
                 await Task.Delay(50);
-            Assert.True(condition());
+            Assert.True(await condition());
         }
 
         [Fact]
@@ -60,7 +60,7 @@ namespace Norsalor.Tests
 
             Assert.True((await application.LogoutAsync()).Success);
             Assert.False(application.IsConnected());
-            await WaitForAsync(() => SessionsAsync("user-alice").Result == 0);
+            await WaitForAsync(async () => await SessionsAsync("user-alice") == 0);
 
             result = await application.LoginWithTokenAsync("alice-activation-key-1").WaitAsync(TimeSpan.FromSeconds(30));
             Assert.True(result.Success, result.Result?.ToString());
@@ -97,7 +97,7 @@ namespace Norsalor.Tests
 
             states.Clear();
             await fixture.CutAsync("user-bob");
-            await WaitForAsync(() => states.Contains("disconnected") && application.IsConnected());
+            await WaitForAsync(() => Task.FromResult(states.Contains("disconnected") && application.IsConnected()));
             Assert.Equal(1, await SessionsAsync("user-bob"));
             await application.LogoutAsync();
         }
