@@ -33,7 +33,7 @@ namespace RenraFen
 		private NSTextField versionFieldLabel;
 		private NSTextField downloadFieldLabel;
 		/// <summary>
-		/// True only while the updater reports InProgress; written by the status handler before its
+		/// True only while the updater reports IN_PROGRESS; written by the status handler before its
 		/// queued label update reads it.
 		/// </summary>
 		private bool dwlInProgress;
@@ -76,7 +76,7 @@ namespace RenraFen
 
 		/// <summary>
 		/// The event carries no status, so the updater is queried. The flag is true only for
-		/// InProgress and is applied to the label's Hidden property on the main thread, because
+		/// IN_PROGRESS and is applied to the label's Hidden property on the main thread, because
 		/// AppKit views must be changed there.
 		/// </summary>
 		private void NorsalorUpdate_DownloadStatusChanged(object sender, EventArgs e)
@@ -84,12 +84,12 @@ namespace RenraFen
 			var status = NorsalorUpdate.Instance.GetDownloadStatus();
 			dwlInProgress = status switch
 			{
-				NorsalorUpdate.DownloadStatus.InProgress => true,
+				NorsalorUpdate.DownloadStatus.IN_PROGRESS => true,
 				_ => false,
 			};
 			BeginInvokeOnMainThread(() =>
 			{
-				downloadFieldLabel.Hidden = dwlInProgress;
+				downloadFieldLabel.Hidden = !dwlInProgress;
 			});
 		}
 

@@ -4,6 +4,7 @@ using AppKit;
 using Foundation;
 using NLog;
 using Rainbow;
+using LogConfigurator = Sharp.Xmpp.LogConfigurator;
 using Norsalor.Common;
 
 namespace RenraFen
@@ -326,6 +327,7 @@ namespace RenraFen
 				System.Xml.XmlElement rule = (System.Xml.XmlElement)xml ["nlog"] ["rules"] ["logger"];
 				rule.SetAttribute ("writeTo", LogConfigurator.GetRepositoryName ());
 				LogConfigurator.Configure (xml.OuterXml);
+				Rainbow.LogFactory.Set (new NLog.Extensions.Logging.NLogLoggerFactory ());
 			}
 			catch {
 			}

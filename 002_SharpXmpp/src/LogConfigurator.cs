@@ -48,5 +48,11 @@ namespace Sharp.Xmpp
 
             return instance;
         }
+
+        /* Create the logger shared by the WebRTC code */
+        public static Logger GetWebRTCLogger(Type className)
+        {
+            return LogManager.GetLogger("WEBRTC");
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Rainbow.Jingle;
+using LogConfigurator = Sharp.Xmpp.LogConfigurator;
 
 namespace Rainbow.Jingle
 {
