@@ -65,6 +65,7 @@ namespace Rainbow
         private readonly Conversations conversations;
         private readonly InstantMessaging instantMessaging;
         private readonly Invitations invitations;
+        private readonly Alerts alerts;
         private readonly AutoReconnection autoReconnection;
 
         private readonly Dictionary<string, string> userCapabilities = new Dictionary<string, string>();
@@ -160,6 +161,7 @@ namespace Rainbow
             conversations = new Conversations(this);
             instantMessaging = new InstantMessaging(this);
             invitations = new Invitations(this);
+            alerts = new Alerts(this);
             autoReconnection = new AutoReconnection(this);
         }
 
@@ -229,6 +231,8 @@ namespace Rainbow
         public Invitations GetInvitations() => invitations;
 
         public Comparers GetComparers() => comparers;
+
+        public Alerts GetAlerts() => alerts;
 
         internal Xmpp GetXmpp() => xmpp;
 
