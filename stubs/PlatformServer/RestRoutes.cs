@@ -124,10 +124,23 @@ namespace Norsalor.Stubs.PlatformServer
                     {
                         ["id"] = company.Id,
                         ["name"] = company.Name,
-                        ["customData"] = company.CustomData.DeepClone()
+                        ["customData"] = WithAbsoluteUrls(company.CustomData, request)
                     }
                 });
             });
+        }
+
+        /// <summary>
+        /// The custom data, where a value starting with "/" (a file of this server) becomes an
+        /// absolute URL.
+        /// </summary>
+        private static JsonObject WithAbsoluteUrls(JsonObject customData, HttpRequest request)
+        {
+            var result = (JsonObject)customData.DeepClone();
+            foreach (var (key, value) in customData)
+                if (value is JsonValue text && text.TryGetValue(out string path) && path.StartsWith("/"))
+                    result[key] = $"https://{request.Host}{path}";
+            return result;
         }
 
         private static JsonObject UserJson(UserEntry user, CompanyEntry company)

@@ -85,6 +85,7 @@ namespace Norsalor.Stubs.PlatformServer
             });
             RestRoutes.Map(app, data);
             OperatorRoutes.Map(app, data, xmpp);
+            FileRoutes.Map(app);
 
             await app.StartAsync();
             var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
