@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.IO;
 using System.Threading.Tasks;
 using Norsalor.Stubs.PlatformServer;
+
 using Xunit;
 
 namespace Norsalor.Tests
@@ -31,6 +33,31 @@ namespace Norsalor.Tests
         }
 
         public UserEntry User(string id) => Server.Data.FindUser(id);
+
+        /// <summary>
+        /// A new temporary application folder.
+        /// </summary>
+        public static string NewFolder() => Path.Combine(Path.GetTempPath(), "norsalor-tests", Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// An SDK application of its own folder, pointed at the stand-in.
+        /// </summary>
+        public Rainbow.Application NewApplication()
+        {
+            var application = new Rainbow.Application(NewFolder());
+            application.SetApplicationInfo("app-test-1", "app-secret-1");
+            application.SetHostInfo(Server.Host);
+            return application;
+        }
+
+        public static async Task WaitForAsync(Func<Task<bool>> condition)
+        {
+            for (var i = 0; i < 300 && !await condition(); i++)
+                await Task.Delay(50);
+            Assert.True(await condition());
+        }
+
+        public static Task WaitForAsync(Func<bool> condition) => WaitForAsync(() => Task.FromResult(condition()));
 
         public async Task PushAsync(string user, string stanza)
         {

@@ -24,14 +24,6 @@ namespace Norsalor.Tests
             this.fixture = fixture;
         }
 
-        private Application NewApplication()
-        {
-            var application = new Application(Path.Combine(Path.GetTempPath(), "norsalor-tests", Guid.NewGuid().ToString("N")));
-            application.SetApplicationInfo("app-test-1", "app-secret-1");
-            application.SetHostInfo(fixture.Server.Host);
-            return application;
-        }
-
         /// <summary>
         /// How many XMPP sessions the user has on the server (a stanza pushed to each).
         /// </summary>
@@ -41,17 +33,10 @@ namespace Norsalor.Tests
             return (int)(await answer.Content.ReadFromJsonAsync<JsonObject>())["sessions"];
         }
 
-        private static async Task WaitForAsync(Func<Task<bool>> condition)
-        {
-            for (var i = 0; i < 300 && !await condition(); i++)
-                await Task.Delay(50);
-            Assert.True(await condition());
-        }
-
         [Fact]
         public async Task PasswordAndTokenLoginsOpenTheSessionAndLogoutClosesIt()
         {
-            var application = NewApplication();
+            var application = fixture.NewApplication();
             var result = await application.LoginAsync("alice@example.test", "Alice-pass-1").WaitAsync(TimeSpan.FromSeconds(30));
             Assert.True(result.Success, result.Result?.ToString());
             Assert.True(application.IsConnected());
@@ -60,7 +45,7 @@ namespace Norsalor.Tests
 
             Assert.True((await application.LogoutAsync()).Success);
             Assert.False(application.IsConnected());
-            await WaitForAsync(async () => await SessionsAsync("user-alice") == 0);
+            await PlatformServerFixture.WaitForAsync(async () => await SessionsAsync("user-alice") == 0);
 
             result = await application.LoginWithTokenAsync("alice-activation-key-1").WaitAsync(TimeSpan.FromSeconds(30));
             Assert.True(result.Success, result.Result?.ToString());
@@ -74,7 +59,7 @@ namespace Norsalor.Tests
         [InlineData("token")]
         public async Task AWrongPasswordOrAnUnknownTokenIsRefusedWith401(string credential)
         {
-            var application = NewApplication();
+            var application = fixture.NewApplication();
             var result = await (credential == "password"
                 ? application.LoginAsync("bob@example.test", "wrong")
                 : application.LoginWithTokenAsync("unknown-token")).WaitAsync(TimeSpan.FromSeconds(30));
@@ -89,7 +74,7 @@ namespace Norsalor.Tests
         [Fact]
         public async Task AfterTheServerCutTheSessionTheSdkReconnects()
         {
-            var application = NewApplication();
+            var application = fixture.NewApplication();
             application.GetAutoReconnection().MaxNbAttempts = -1;
             var states = new System.Collections.Concurrent.ConcurrentQueue<string>();
             application.ConnectionStateChanged += state => states.Enqueue(state.Status);
@@ -97,7 +82,7 @@ namespace Norsalor.Tests
 
             states.Clear();
             await fixture.CutAsync("user-bob");
-            await WaitForAsync(() => Task.FromResult(states.Contains("disconnected") && application.IsConnected()));
+            await PlatformServerFixture.WaitForAsync(() => states.Contains("disconnected") && application.IsConnected());
             Assert.Equal(1, await SessionsAsync("user-bob"));
             await application.LogoutAsync();
         }
