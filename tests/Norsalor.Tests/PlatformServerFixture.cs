@@ -5,7 +5,6 @@ using System.Net.Http.Json;
 using System.IO;
 using System.Threading.Tasks;
 using Norsalor.Stubs.PlatformServer;
-
 using Xunit;
 
 namespace Norsalor.Tests
