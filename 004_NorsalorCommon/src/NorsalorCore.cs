@@ -50,6 +50,7 @@ namespace Norsalor.Common
 
         private Application application;
         private string applicationFolderPath;
+        private string setupKey;
         private string activationKey;
         private string loginFormErrorMessage;
         private int nbUpdatePostpone;
@@ -75,6 +76,11 @@ namespace Norsalor.Common
 
         public Application SetApplicationFolderPath(string path)
         {
+            if (application != null)
+            {
+                application.ConnectionStateChanged -= Application_ConnectionStateChanged;
+                application.GetAlerts().AlertMessageReceived -= Alerts_AlertMessageReceived;
+            }
             applicationFolderPath = path;
             application = new Application(path);
             application.ConnectionStateChanged += Application_ConnectionStateChanged;
@@ -98,10 +104,7 @@ namespace Norsalor.Common
         /// </summary>
         public void SetSetupInfo(string key, bool force)
         {
-            if (string.IsNullOrEmpty(key))
-                return;
-            if (force || string.IsNullOrEmpty(ReadSetting("ActivationKey", "")))
-                activationKey = key;
+            setupKey = force || string.IsNullOrEmpty(ReadSetting("ActivationKey", "")) ? key : null;
         }
 
         public void Initialize(string version)
@@ -109,8 +112,7 @@ namespace Norsalor.Common
             IniFileParser ini = application.GetIniFileParser();
             application.SetHostInfo(ini.GetValue("Domain", "Debug", "openrainbow.com"));
 
-            if (string.IsNullOrEmpty(activationKey))
-                activationKey = ReadSetting("ActivationKey", "");
+            activationKey = string.IsNullOrEmpty(setupKey) ? ReadSetting("ActivationKey", "") : setupKey;
             nbUpdatePostpone = ReadIntSetting("NbUpdatePostpone", 3);
 
             NorsalorUpdate.Instance.Initialize(version, ReadSetting("UpdateURL", ""), applicationFolderPath, application,
@@ -169,6 +171,7 @@ namespace Norsalor.Common
 
         private async Task LoginAsync(string key)
         {
+            userLoggued = false;
             SdkResult<bool> result = await application.LoginWithTokenAsync(key);
             if (!result.Success)
             {
