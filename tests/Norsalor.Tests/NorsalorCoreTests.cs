@@ -98,7 +98,10 @@ namespace Norsalor.Tests
             return (string)(await answer.Content.ReadFromJsonAsync<JsonObject>())["id"];
         }
 
-        private async Task<string> AckNoteAsync(string identifier)
+        /// <summary>
+        /// The note of the acknowledgement alice's client sent for the alert of that identifier.
+        /// </summary>
+        public static async Task<string> AckNoteAsync(PlatformServerFixture fixture, string identifier)
         {
             XElement ack = null;
             await PlatformServerFixture.WaitForAsync(async () =>
@@ -167,7 +170,7 @@ namespace Norsalor.Tests
             Assert.Equal(("Evacuate", DateTime.MinValue), (entry.AlertTitle, entry.ClosedDate));
 
             core.AlertMessageAnswered(model.MessageAlert, "help");
-            Assert.Equal("help", await AckNoteAsync(model.AlertIdentifier));
+            Assert.Equal("help", await AckNoteAsync(fixture, model.AlertIdentifier));
             Assert.NotEqual(DateTime.MinValue, entry.ClosedDate);
 
             await PushAlertAsync(fixture, new { headline = "Test", description = "<p>Test</p>" });
@@ -175,7 +178,7 @@ namespace Norsalor.Tests
             Assert.Equal("<p>Test</p>", model.AlertHtmlBody);
             Assert.All(model.Answers, a => Assert.Null(a.Id));
             core.AlertMessageClosed(model.MessageAlert, false);
-            Assert.Equal("CLOSED", await AckNoteAsync(model.AlertIdentifier));
+            Assert.Equal("CLOSED", await AckNoteAsync(fixture, model.AlertIdentifier));
             Assert.NotEqual(DateTime.MinValue, core.GetHistoryModel().Alerts.Last().ClosedDate);
             await application.LogoutAsync();
         }
