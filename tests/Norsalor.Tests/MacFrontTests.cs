@@ -38,10 +38,15 @@ namespace Norsalor.Tests
         private static WKWebView AlertPage => MacFront.Field<WKWebView>(Alert, "FrameHTML");
 
         /// <summary>
-        /// Waits until the alert window shows the alert of that headline, modally.
+        /// Pushes an alert to alice and waits until the alert window shows it, modally; answers its message id.
         /// </summary>
-        private static Task ShownAsync(string headline) => PlatformServerFixture.WaitForAsync(() =>
-            MacFront.Field<NSTextField>(Alert.Window, "titleLabel").StringValue == headline && NSApplication.SharedApplication.ModalWindow == Alert.Window);
+        private async Task<string> ShowAsync(string headline, string description, string instruction = null, DateTime? expires = null)
+        {
+            string id = await NorsalorCoreTests.PushAlertAsync(fixture, new { headline, description, instruction, expires });
+            await PlatformServerFixture.WaitForAsync(() =>
+                MacFront.Field<NSTextField>(Alert.Window, "titleLabel").StringValue == headline && NSApplication.SharedApplication.ModalWindow == Alert.Window);
+            return id;
+        }
 
         private Task<string> AckNoteAsync() => NorsalorCoreTests.AckNoteAsync(fixture, core.GetAlertModel().AlertIdentifier);
 
@@ -108,8 +113,7 @@ namespace Norsalor.Tests
             await using var front = await MacFront.StartAsync(fixture, Key);
             var screen = new NSDistributedNotificationCenter();
             screen.PostNotificationName("com.apple.screenIsLocked", null);
-            string id = await NorsalorCoreTests.PushAlertAsync(fixture, new { headline = "Evacuate", description = "<html><head></head><body>Now</body></html>", instruction = "ok:I am safe\nhelp:I need help\nout:Off site" });
-            await ShownAsync("Evacuate");
+            string id = await ShowAsync("Evacuate", "<html><head></head><body>Now</body></html>", "ok:I am safe\nhelp:I need help\nout:Off site");
             Assert.Equal("<html><head>" + NorsalorCore.HTML_META_IE + "</head><body>Now</body></html>", AlertPage.Html);
             var buttons = MacFront.Field<List<NorsalorNSButton>>(Alert, "answersButtons");
             Assert.Equal(new[] { "I am safe", "I need help", "Off site", null }, buttons.Select(b => b.Hidden ? null : b.AttributedTitle.Value));
@@ -131,14 +135,12 @@ namespace Norsalor.Tests
         public async Task ClosingAnAlertReportsClosedAndFollowingItsLinkOpensItOutsideAndReportsUrlUsed()
         {
             await using var front = await MacFront.StartAsync(fixture, Key);
-            await NorsalorCoreTests.PushAlertAsync(fixture, new { headline = "Closed", description = "<p>Closed</p>" });
-            await ShownAsync("Closed");
+            await ShowAsync("Closed", "<p>Closed</p>");
             Alert.Window.StandardWindowButton(NSWindowButton.CloseButton).PerformClick(null);
             Assert.Equal("CLOSED", await AckNoteAsync());
             Assert.False(Alert.Window.IsVisible);
 
-            await NorsalorCoreTests.PushAlertAsync(fixture, new { headline = "Link", description = "<a href=\"https://example.test/more\">More</a>" });
-            await ShownAsync("Link");
+            await ShowAsync("Link", "<a href=\"https://example.test/more\">More</a>");
             AlertPage.LoadRequest(new NSUrlRequest(new NSUrl("https://example.test/more")));
             Assert.Equal("https://example.test/more", NSWorkspace.SharedWorkspace.Opened.Last());
             Assert.Equal("URL_USED", await AckNoteAsync());
@@ -149,8 +151,7 @@ namespace Norsalor.Tests
         public async Task AnAlertWhoseExpiryPassesWhileShownIsReportedExpiredAndHidden()
         {
             await using var front = await MacFront.StartAsync(fixture, Key);
-            await NorsalorCoreTests.PushAlertAsync(fixture, new { headline = "Expiring", description = "<p>Soon over</p>", expires = DateTime.UtcNow.AddSeconds(2) });
-            await ShownAsync("Expiring");
+            await ShowAsync("Expiring", "<p>Soon over</p>", expires: DateTime.UtcNow.AddSeconds(2));
             Assert.Equal("EXPIRED", await AckNoteAsync());
             await PlatformServerFixture.WaitForAsync(() => !Alert.Window.IsVisible);
         }
@@ -159,8 +160,7 @@ namespace Norsalor.Tests
         public async Task AlertHistoryShowsThePastAlertsInATable()
         {
             await using var front = await MacFront.StartAsync(fixture, Key);
-            await NorsalorCoreTests.PushAlertAsync(fixture, new { headline = "Drill <1>", description = "<p>Drill</p>" });
-            await ShownAsync("Drill <1>");
+            await ShowAsync("Drill <1>", "<p>Drill</p>");
             Alert.Window.StandardWindowButton(NSWindowButton.CloseButton).PerformClick(null);
 
             Assert.False(front.Menu.Items[1].Hidden);
