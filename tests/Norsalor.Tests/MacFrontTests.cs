@@ -62,11 +62,12 @@ namespace Norsalor.Tests
         [Fact]
         public void TheStartLogsAndEndsAtTheApplicationKeyCheck()
         {
-            // The program as built in its own folder (the test folder lacks the ASP.NET Core assemblies it takes from there).
+            // The program as built in its own folder: the test folder takes Microsoft.Extensions.Logging from the
+            // ASP.NET Core framework (for the stand-in server), which the program does not load.
             string program = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Norsalor.Tests"), "001_RenraFen"), "RenraFen.dll");
             string home = PlatformServerFixture.NewFolder();
             Directory.CreateDirectory(Path.Combine(home, ".config"));
-            var start = new ProcessStartInfo("dotnet", program) { RedirectStandardOutput = true, RedirectStandardError = true };
+            var start = new ProcessStartInfo("dotnet") { ArgumentList = { program }, RedirectStandardOutput = true, RedirectStandardError = true };
             start.Environment["HOME"] = home;
             start.Environment.Remove("XDG_CONFIG_HOME");
             using var run = Process.Start(start);
