@@ -33,8 +33,6 @@ namespace Norsalor.Wpf
 
             NorsalorUpdate.Instance.DownloadStatusChanged += Instance_DownloadStatusChanged;
 
-            Model.ButtonOkCommand = new RelayCommand<object>(OkCommand);
-
             this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             this.StateChanged += Window_StateChanged;
             this.WindowTopPanel.PreviewMouseLeftButtonDown += WindowTopPanel_PreviewMouseLeftButtonDown;
@@ -50,9 +48,9 @@ namespace Norsalor.Wpf
             // change onto the dispatcher and blocks the raiser until it is applied.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                // Any status other than STARTED clears the flag, so an idle, finished or failed
+                // Any status other than IN_PROGRESS clears the flag, so an idle, finished or failed
                 // download all show as not in progress.
-                if (NorsalorUpdate.Instance.GetDownloadStatus() == NorsalorUpdate.DownloadStatus.STARTED)
+                if (NorsalorUpdate.Instance.GetDownloadStatus() == NorsalorUpdate.DownloadStatus.IN_PROGRESS)
                 {
                     Model.DwlInProgress = true;
                 }
@@ -76,6 +74,7 @@ namespace Norsalor.Wpf
                 Model = new AboutModel();
 
                 Model.DwlInProgress = false;
+                Model.ButtonOkCommand = new RelayCommand<object>(OkCommand);
                 DataContext = Model;
             }
         }

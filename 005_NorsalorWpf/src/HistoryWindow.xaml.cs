@@ -19,6 +19,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using Application = System.Windows.Application;
 
 namespace Norsalor.Wpf
 {
@@ -77,8 +78,6 @@ namespace Norsalor.Wpf
             }
             stream.Dispose();
 
-            Model.ButtonOkCommand = new RelayCommand<object>(new Action<object>(OkCommand));
-
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
             StateChanged += Window_StateChanged;
@@ -92,6 +91,7 @@ namespace Norsalor.Wpf
         private void CreateModel()
         {
             Model = NorsalorCore.Instance.GetHistoryModel();
+            Model.ButtonOkCommand = new RelayCommand<object>(new Action<object>(OkCommand));
             DataContext = Model;
         }
 

@@ -15,6 +15,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using Application = System.Windows.Application;
 using Forms = System.Windows.Forms;
 
 namespace Norsalor.Wpf
@@ -63,9 +64,6 @@ namespace Norsalor.Wpf
                 _main_color = "#1C2C5D";
 
             Model.MainColor = _main_color;
-
-            Model.ButtonOkCommand = new RelayCommand<object>(new Action<object>(OkCommand));
-            Model.ButtonCancelCommand = new RelayCommand<object>(new Action<object>(CancelCommand));
 
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
@@ -130,6 +128,8 @@ namespace Norsalor.Wpf
             if (Model == null)
             {
                 Model = new ExitModel();
+                Model.ButtonOkCommand = new RelayCommand<object>(new Action<object>(OkCommand));
+                Model.ButtonCancelCommand = new RelayCommand<object>(new Action<object>(CancelCommand));
                 DataContext = Model;
             }
         }

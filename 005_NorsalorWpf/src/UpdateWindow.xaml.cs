@@ -45,8 +45,6 @@ namespace Norsalor.Wpf
             Model.MainColor = mainColor;
             Model.ButtonPostPoneVisible = false;
             Model.ButtonPostPoneText = "";
-            Model.ButtonOkCommand = new RelayCommand<object>(OkCommand);
-            Model.ButtonPostPoneCommand = new RelayCommand<object>(PostPoneCommand);
 
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
@@ -76,6 +74,8 @@ namespace Norsalor.Wpf
             if (Model is null)
             {
                 Model = new UpdateModel();
+                Model.ButtonOkCommand = new RelayCommand<object>(OkCommand);
+                Model.ButtonPostPoneCommand = new RelayCommand<object>(PostPoneCommand);
                 DataContext = Model;
             }
         }
