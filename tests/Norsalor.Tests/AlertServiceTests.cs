@@ -63,10 +63,10 @@ namespace Norsalor.Tests
             Assert.True((await alerts.MarkAlertMessageAsReadAsync(alert)).Success);
             Assert.True((await alerts.SendAlertMessageAnswerAsync(alert, "2")).Success);
 
-            var sent = (await fixture.SentAsync("user-bob")).Select(XElement.Parse).ToList();
-            var receipts = sent.SelectMany(s => s.Elements("{urn:xmpp:receipts}received")).Where(r => (string)r.Attribute("id") == alert.Id);
+            var ack = await fixture.AckAsync("user-bob", alert.Identifier);
+            var receipts = (await fixture.SentAsync("user-bob")).Select(XElement.Parse)
+                .SelectMany(s => s.Elements("{urn:xmpp:receipts}received")).Where(r => (string)r.Attribute("id") == alert.Id);
             Assert.Equal(new[] { "received", "read" }, receipts.Select(r => (string)r.Attribute("event")));
-            var ack = sent.Select(s => s.Element(Cap + "alert")).Single(a => a?.Element(Cap + "references")?.Value.Contains(alert.Identifier) == true);
             Assert.Equal(("Ack", "2"), (ack.Element(Cap + "msgType").Value, ack.Element(Cap + "note").Value));
             Assert.Equal($"alert.localhost,{alert.Identifier},{alert.Sent:yyyy-MM-ddTHH:mm:ss}+00:00", ack.Element(Cap + "references").Value);
             await application.LogoutAsync();

@@ -103,11 +103,7 @@ namespace Norsalor.Tests
         /// </summary>
         public static async Task<string> AckNoteAsync(PlatformServerFixture fixture, string identifier)
         {
-            XElement ack = null;
-            await PlatformServerFixture.WaitForAsync(async () =>
-                (ack = (await fixture.SentAsync("user-alice")).Select(XElement.Parse).Select(s => s.Element(Cap + "alert"))
-                    .FirstOrDefault(a => a?.Element(Cap + "references")?.Value.Contains(identifier) == true)) != null);
-            return ack.Element(Cap + "note").Value;
+            return (await fixture.AckAsync("user-alice", identifier)).Element(Cap + "note").Value;
         }
 
         [Fact]

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Norsalor.Stubs.PlatformServer;
 using Xunit;
 
@@ -64,6 +66,18 @@ namespace Norsalor.Tests
         }
 
         public Task<List<string>> SentAsync(string user) => Operator.GetFromJsonAsync<List<string>>($"{user}/sent");
+
+        /// <summary>
+        /// The CAP acknowledgement the user's client sent for the alert, once it has come.
+        /// </summary>
+        public async Task<XElement> AckAsync(string user, string identifier)
+        {
+            XNamespace cap = "urn:oasis:names:tc:emergency:cap:1.2";
+            XElement ack = null;
+            await WaitForAsync(async () => (ack = (await SentAsync(user)).Select(XElement.Parse).Select(s => s.Element(cap + "alert"))
+                .FirstOrDefault(a => a?.Element(cap + "references")?.Value.Contains(identifier) == true)) != null);
+            return ack;
+        }
 
         public async Task CutAsync(string user)
         {

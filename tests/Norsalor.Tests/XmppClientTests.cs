@@ -122,7 +122,7 @@ namespace Norsalor.Tests
 
                 // The read receipt reaches the server; a receipt for an alert raises the alert event.
                 await alice.MarkMessageAsReadAsync("operator@localhost", alertMessage.Id, MessageType.Headline);
-                Assert.Contains((await fixture.SentAsync("user-alice")), s => s.Contains("id=\"alert-1\"") && s.Contains("event=\"read\""));
+                await PlatformServerFixture.WaitForAsync(async () => (await fixture.SentAsync("user-alice")).Any(s => s.Contains("id=\"alert-1\"") && s.Contains("event=\"read\"")));
                 var delivered = NextAsync<MessageDeliveryReceivedEventArgs>(h => alice.AlertMessageDeliveryReceived += h);
                 await fixture.PushAsync("user-alice", "<message type='headline'><received xmlns='urn:xmpp:receipts' id='alert-2' event='received' entity='client'/></message>");
                 Assert.Equal(("alert-2", ReceiptType.PeerReceived), ((await delivered).MessageId, (await delivered).ReceiptType));
