@@ -176,7 +176,7 @@ namespace Norsalor.Common
             if (!result.Success)
             {
                 log.LogWarning("Login with the activation key failed:[{Error}]", result.Result);
-                loginFormErrorMessage = result.Result.HttpStatusCode == 401
+                loginFormErrorMessage = result.Result.HttpStatusCode == 401 || result.Result.IncorrectUseError?.ErrorDetailsCode == (int)Rainbow.Enums.SdkInternalErrorEnum.INVALID_PARAMETER
                     ? "Invalid activation key."
                     : "Cannot connect to the server, please try again later.";
                 Raise(DisplayLoginForm);

@@ -5,6 +5,7 @@ using System.IO;
 using System.Security.Cryptography;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.StaticFiles;
 
 namespace Norsalor.Stubs.PlatformServer
 {
@@ -13,6 +14,7 @@ namespace Norsalor.Stubs.PlatformServer
         // The stand-in setup (stubs/Setup), built beside the server.
         private static readonly string SetupFile = Path.Combine(AppContext.BaseDirectory, "NorsalorSetup.dll");
         private const string SetupVersion = "99.0.0.0";
+        private static readonly FileExtensionContentTypeProvider ContentTypes = new FileExtensionContentTypeProvider();
 
         public static void Map(WebApplication app)
         {
@@ -20,7 +22,7 @@ namespace Norsalor.Stubs.PlatformServer
             app.MapGet("/static/{file}", (string file) =>
             {
                 var path = Path.Combine(StandInServer.Directory, "static", Path.GetFileName(file));
-                return File.Exists(path) ? Results.File(path, file.EndsWith(".png") ? "image/png" : "application/octet-stream") : Results.NotFound();
+                return File.Exists(path) ? Results.File(path, ContentTypes.TryGetContentType(file, out var type) ? type : "application/octet-stream") : Results.NotFound();
             });
 
             // The update info, one section a platform; ?md5= replaces the setup's checksum.

@@ -246,16 +246,29 @@ namespace Norsalor.Tests
         [Fact]
         public async Task TheWindowsUseTheCompanyColourAndLogoAndTheInvalidSmallLogoGivesTheBundledIcon()
         {
-            await using var front = await MacFront.StartAsync(fixture, Key);
-            var window = Alert.Window;
-            var colour = ((CGColor)window.ColorBreak.Image.CGImage.Drawn[0]).Components;
-            Assert.Equal("2a6ebb", string.Concat(colour.Take(3).Select(c => ((int)Math.Round((double)c * 255)).ToString("x2"))));
-            var logo = (CGImage)MacFront.Field<NSImageView>(window, "Logo").Image.CGImage.Drawn[0];
-            Assert.Equal(File.ReadAllBytes(Path.Combine(StandInServer.Directory, "static", "company-logo.png")), logo.Data);
-            var icon = (CGImage)front.StatusItem.Button.Image.CGImage.Drawn[0];
-            var bundled = new MemoryStream();
-            Helper.StreamFromResource("DorreZoIcon32x32.png").CopyTo(bundled);
-            Assert.Equal(bundled.ToArray(), icon.Data);
+            CGImage Logo(AlertWindowController alert) => (CGImage)MacFront.Field<NSImageView>(alert.Window, "Logo").Image.CGImage.Drawn[0];
+            await using (var front = await MacFront.StartAsync(fixture, Key))
+            {
+                var colour = ((CGColor)Alert.Window.ColorBreak.Image.CGImage.Drawn[0]).Components;
+                Assert.Equal("2a6ebb", string.Concat(colour.Take(3).Select(c => ((int)Math.Round((double)c * 255)).ToString("x2"))));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(StandInServer.Directory, "static", "company-logo.png")), Logo(Alert).Data);
+                var icon = (CGImage)front.StatusItem.Button.Image.CGImage.Drawn[0];
+                var bundled = new MemoryStream();
+                Helper.StreamFromResource("DorreZoIcon32x32.png").CopyTo(bundled);
+                Assert.Equal(bundled.ToArray(), icon.Data);
+            }
+
+            // Carol's company has a GIF logo: an alert window made after her login shows it (the
+            // program makes its one at its first login; this one is unhooked from the core after).
+            await using (await MacFront.StartAsync(fixture, "carol-activation-key-1"))
+            {
+                var gif = File.ReadAllBytes(Path.Combine(StandInServer.Directory, "static", "harbor.gif"));
+                Assert.Equal(gif, File.ReadAllBytes(core.GetCompanyMainLogoPath()));
+                var alert = new AlertWindowController();
+                core.AlertReceived -= (EventHandler<EventArgs>)Delegate.CreateDelegate(typeof(EventHandler<EventArgs>), alert, "NorsalorCore_AlertReceived");
+                core.AlertExpired -= (EventHandler<EventArgs>)Delegate.CreateDelegate(typeof(EventHandler<EventArgs>), alert, "NorsalorCore_AlertExpired");
+                Assert.Equal(gif, Logo(alert).Data);
+            }
         }
 
         [Fact]

@@ -119,6 +119,11 @@ namespace Norsalor.Tests
             await events.WaitForAsync("DisplayLoginForm", 2);
             Assert.Equal("Invalid activation key.", core.GetLoginFormErrorMessage());
 
+            // A key of spaces, which the SDK refuses before any request, is invalid as well.
+            core.SetLoginFormNorsalorActivationKey("   ");
+            await events.WaitForAsync("DisplayLoginForm", 3);
+            Assert.Equal("Invalid activation key.", core.GetLoginFormErrorMessage());
+
             core.SetLoginFormNorsalorActivationKey(ActivationKey);
             await events.WaitForAsync("NorsalorUserLoggued");
             Assert.Equal("", core.GetLoginFormErrorMessage());
