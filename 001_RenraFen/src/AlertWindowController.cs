@@ -129,7 +129,7 @@ namespace RenraFen
 
 			// Screen lock and unlock notifications drive SessionLock, which defers the read
 			// report.
-			notificationCenter = new NSDistributedNotificationCenter();
+			notificationCenter = NSDistributedNotificationCenter.GetDefaultCenter();
 			notificationCenter.AddObserver(new NSString("com.apple.screenIsLocked"), delegate (NSNotification nsNotification)
 			{
 				SessionLockChanged(true);

@@ -185,8 +185,11 @@ namespace Foundation
 
 	public class NSDistributedNotificationCenter : NSObject
 	{
-		// Distributed: every center in the process sees every post.
-		static readonly List<(string name, Action<NSNotification> notify)> observers = new List<(string, Action<NSNotification>)> ();
+		// The system posts to the default center alone; a center made with new sees none of it.
+		static readonly NSDistributedNotificationCenter defaultCenter = new NSDistributedNotificationCenter ();
+		readonly List<(string name, Action<NSNotification> notify)> observers = new List<(string, Action<NSNotification>)> ();
+
+		public static NSDistributedNotificationCenter GetDefaultCenter () => defaultCenter;
 
 		public NSObject AddObserver (NSString aName, Action<NSNotification> notify)
 		{

@@ -112,7 +112,7 @@ namespace Norsalor.Tests
         public async Task AnAlertIsShownWithItsAnswersReportedDisplayedThenReadOnceUnlockedAndAnswered()
         {
             await using var front = await MacFront.StartAsync(fixture, Key);
-            var screen = new NSDistributedNotificationCenter();
+            var screen = NSDistributedNotificationCenter.GetDefaultCenter();
             screen.PostNotificationName("com.apple.screenIsLocked", null);
             string id = await ShowAsync("Evacuate", "<html><head></head><body>Now</body></html>", "ok:I am safe\nhelp:I need help\nout:Off site");
             Assert.Equal("<html><head>" + NorsalorCore.HTML_META_IE + "</head><body>Now</body></html>", AlertPage.Html);
