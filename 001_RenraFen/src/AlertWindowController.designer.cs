@@ -95,7 +95,7 @@ namespace RenraFen
             NorsalorCore.Instance.AlertReceived += NorsalorCore_AlertReceived;
             NorsalorCore.Instance.AlertExpired += NorsalorCore_AlertExpired;
 
-            notificationCenter = new NSDistributedNotificationCenter();
+            notificationCenter = NSDistributedNotificationCenter.GetDefaultCenter() as NSDistributedNotificationCenter;
             notificationCenter.AddObserver(new NSString("com.apple.screenIsLocked"), delegate (NSNotification nsNotification) 
             {
                 SessionLockChanged(true);
