@@ -2140,8 +2140,8 @@ namespace Rainbow
             // of character classes, which is presumably what a password policy expects.
             string guestPassword = Util.GetGUID().ToUpper() + "a!";
 
-            // timeToLive is checked above but is not sent in this body, so the request itself
-            // carries no lifetime value.
+            // timeToLive is checked above and sent in this body, so the request carries the
+            // lifetime value.
             var bodyParams = new Dictionary<string, dynamic>()
             {
                 { "loginEmail", guestEmail },
@@ -2151,7 +2151,8 @@ namespace Rainbow
                 { "roles", new List<string>() { "guest" } },
                 { "accountType", "free" },
                 { "firstName", firstName },
-                { "lastName", lastName }
+                { "lastName", lastName },
+                { "timeToLive", timeToLive }
             };
 
             string jsonBody = UtilJson.ToJson(bodyParams);
