@@ -44,6 +44,8 @@ namespace Rainbow
             // Unsubscribes first, then disposes the provider and empties the logger cache.
             lock (this)
             {
+                if (_basicLoggerProvider == null)
+                    return;
                 _basicLoggerProvider.OnLogEntry -= BasicLoggerProvider_OnLogEntry;
                 _basicLoggerProvider.Dispose();
                 _basicLoggerProvider = null;
