@@ -2095,9 +2095,9 @@ namespace Rainbow
             // changes and no event is raised.
             if (presence.PresenceLevel == "unavailable")
             {
-                if (presencesByBasicJidNode.TryGetValue(presence.BasicNodeJid, out value))
+                lock (presencesByBasicJidNode)
                 {
-                    lock (lockAggregatePresence)
+                    if (presencesByBasicJidNode.TryGetValue(presence.BasicNodeJid, out value))
                     {
                         if (value?.Remove(presence.Resource) == true)
                         {
@@ -2237,7 +2237,7 @@ namespace Rainbow
         private async void Xmpp_AvatarUpdated(string jid)
         {
             Contact contactStored = GetContactByJid(jid);
-            SdkResult<Contact> sdkResult = await GetContactByJidInternalAsync(usedInInitializationProcess: false, jid, mustBeInRoster: false);
+            SdkResult<Contact> sdkResult = await GetContactByJidInternalAsync(usedInInitializationProcess: false, jid, mustBeInRoster: contactStored?.InRoster == true);
             if (!sdkResult.Success)
             {
                 return;
@@ -2385,7 +2385,7 @@ namespace Rainbow
 
         private void Comparers_TvComparerUpdated()
         {
-            lock (locTv)
+            lock (lockTV)
             {
                 List<TV> list = tvsListSorted.ToList();
                 tvsListSorted.Clear();
@@ -3324,11 +3324,20 @@ namespace Rainbow
             string content;
             if (string.IsNullOrEmpty(companyId))
             {
-                content = $"{{\"name\":\"{value}\", \"includeContacts\": true}}";
+                content = UtilJson.ToJson(new Dictionary<string, object>
+                {
+                    { "name", value },
+                    { "includeContacts", true }
+                });
             }
             else
             {
-                content = $"{{\"name\":\"{value}\",\"companyId\":\"{companyId}\", \"includeContacts\": true}}";
+                content = UtilJson.ToJson(new Dictionary<string, object>
+                {
+                    { "name", value },
+                    { "companyId", companyId },
+                    { "includeContacts", true }
+                });
             }
 
             SdkResult<string> sdkResult = await Util.RestRequestAsync(application.HttpClient, "api/rainbow/office365/v1.0/users/search", "POST", content, null, "application/json", new Dictionary<string, object>
@@ -3456,11 +3465,18 @@ namespace Rainbow
             string content;
             if (string.IsNullOrEmpty(companyId))
             {
-                content = $"{{\"numberE164\":\"{value}\"}}";
+                content = UtilJson.ToJson(new Dictionary<string, object>
+                {
+                    { "numberE164", value }
+                });
             }
             else
             {
-                content = $"{{\"numberE164\":\"{value}\",\"companyId\":\"{companyId}\"}}";
+                content = UtilJson.ToJson(new Dictionary<string, object>
+                {
+                    { "numberE164", value },
+                    { "companyId", companyId }
+                });
             }
 
             SdkResult<string> sdkResult = await Util.RestRequestAsync(application.HttpClient, apiUrl, method, content, null, "application/json");
