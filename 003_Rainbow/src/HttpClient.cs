@@ -458,6 +458,8 @@ namespace Rainbow
                         var rainbowRequestId = "";
                         if (httpResponseMessage.Headers.TryGetValues("x-rainbow-request-id", out var listRainbowRequestId))
                             rainbowRequestId = listRainbowRequestId?.First();
+                        if (httpStatusCode == 429)
+                            retryAfter = GetRetryAfter(httpResponseMessage);
 
                         var sdkError = SdkError.FromHttpResponseMessage(httpStatusCode, uri.ToString(), httpRequestDescriptor.RequestMethod, httpRequestDescriptor.RequestContent, responseContent, responseContentType, retryAfter, "Completed", httpRequestDescriptor.ResponseAcceptContentTypes, httpRequestDescriptor.ResponseAcceptHttpStatusCode, null, 0, rainbowCorrelationId, rainbowRequestId);
 
@@ -465,12 +467,10 @@ namespace Rainbow
 
                         if (mainHttpClient)
                         {
-                            // retryAfter is read from the header only after sdkError was built, so
-                            // the SdkError holds 0 while the connection state gets the header
-                            // value.
+                            // retryAfter is read from the header before sdkError is built, so the
+                            // SdkError and the connection state carry the same header value.
                             if (httpStatusCode == 429)
                             {
-                                retryAfter = GetRetryAfter(httpResponseMessage);
                                 await application.ConnectionStatusChangedForRestAsync(new ConnectionState("disconnected", "error", HttpClient.ERROR_HTTP_429, retryAfter, sdkError));
                             }
                             else if (httpStatusCode == 503)
@@ -485,6 +485,8 @@ namespace Rainbow
                             }
                         }
 
+                        httpResponseMessage.Dispose();
+                        httpRequest.Dispose();
                         return sdkResult;
                     }
 
@@ -504,6 +506,8 @@ namespace Rainbow
 
                         var sdkResult = new SdkResult<HttpResponseMessage>(sdkError);
 
+                        httpResponseMessage.Dispose();
+                        httpRequest.Dispose();
                         return sdkResult;
                     }
                 }
