@@ -67,6 +67,7 @@ namespace Rainbow
             // Load does not clear other sections, so a second call replaces sections that are read
             // again and leaves any others in place.
             ini[""] = currentSection;
+            var readSections = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase) { "" };
 
             // Lines are split on "\n" alone and then trimmed, which strips a trailing "\r" from
             // CRLF text. Empty lines are dropped here, so only whitespace-only lines reach the
@@ -84,10 +85,18 @@ namespace Rainbow
                 }
                 else if (txt.StartsWith("[") && txt.EndsWith("]"))
                 {
-                    currentSection = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+                    string sectionName = txt.Substring(1, txt.Length - 2);
                     // A header such as "[db]" stores section "db". If a section name repeats, the
-                    // later block replaces the earlier one and its lines are lost.
-                    ini[txt.Substring(1, txt.Length - 2)] = currentSection;
+                    // later block's lines are added to the earlier one.
+                    if (readSections.Add(sectionName))
+                    {
+                        currentSection = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+                        ini[sectionName] = currentSection;
+                    }
+                    else
+                    {
+                        currentSection = ini[sectionName];
+                    }
                 }
                 else
                 {
@@ -100,10 +109,10 @@ namespace Rainbow
                     }
                     else
                     {
-                        // The text is split at the first "=" only, and key and value are not
-                        // trimmed again. "sectionkey2 =value2" gives the key "sectionkey2 " with
-                        // its trailing space. For a duplicate key, the last value wins.
-                        currentSection[txt.Substring(0, iPos)] = txt.Substring(iPos + 1);
+                        // The text is split at the first "=" only. Trailing spaces are trimmed from
+                        // the key, so "sectionkey2 =value2" gives the key "sectionkey2"; the value
+                        // is not trimmed again. For a duplicate key, the last value wins.
+                        currentSection[txt.Substring(0, iPos).TrimEnd()] = txt.Substring(iPos + 1);
                     }
                 }
             }
