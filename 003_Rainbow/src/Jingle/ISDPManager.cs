@@ -354,7 +354,7 @@ namespace Rainbow.Jingle
             parsed.Tag = Shift(ref parts);
             parsed.CryptoSuite = Shift(ref parts);
             parsed.KeyParams = Shift(ref parts);
-            if (parts.Count > 1)
+            if (parts.Count > 0)
             {
                 parsed.SessionParams = string.Join(" ", parts.ToArray());
             }
@@ -387,7 +387,7 @@ namespace Rainbow.Jingle
 	            string param = parts[i].Split('=')[0];
                 while (param.Length > 0 && param[0] == ' ')
                     param = param.Substring(1);
-                string[] keyValue = parts[i].Split('=');
+                string[] keyValue = parts[i].Split(new char[] { '=' }, 2);
                 string value = keyValue.Length > 1 ? keyValue[1] : "";
                 if (!string.IsNullOrEmpty(param) && !string.IsNullOrEmpty(value))
                     parsed.Add(new Fmtp()
