@@ -467,7 +467,7 @@ namespace Rainbow.Jingle
             {
                 rtcpfbel = fbs[0] as XmlElement;
                 line += "a=rtcp-fb:";
-                line += "* trr-int ";
+                line += payloadtype + " trr-int ";
                 if (!string.IsNullOrEmpty(rtcpfbel.GetAttribute("value")))
                 {
                     line += rtcpfbel.GetAttribute("value");
@@ -522,7 +522,7 @@ namespace Rainbow.Jingle
                             names.Add((item as XmlElement).GetAttribute("name"));
                         }
                         // firefox used 'type' and not type semantics :/
-                        Raw += "a=group:" + ((rootElem.GetAttribute("semantics") != null) ? rootElem.GetAttribute("semantics") : rootElem.GetAttribute("type")) + " " + string.Join(" ", names) + "\r\n";
+                        Raw += "a=group:" + ((!string.IsNullOrEmpty(rootElem.GetAttribute("semantics"))) ? rootElem.GetAttribute("semantics") : rootElem.GetAttribute("type")) + " " + string.Join(" ", names) + "\r\n";
                     }
                 }
             }
@@ -660,7 +660,7 @@ namespace Rainbow.Jingle
                     {
                         el = finger as XmlElement;
                         media += "a=fingerprint:" + el.GetAttribute("hash") + " " + el.InnerText + "\r\n";
-                        if (el.GetAttribute("setup") != null)
+                        if (!string.IsNullOrEmpty(el.GetAttribute("setup")))
                         {
                             media += "a=setup:" + el.GetAttribute("setup") + "\r\n";
                         }
@@ -722,7 +722,7 @@ namespace Rainbow.Jingle
                     media += "a=crypto:" + el.GetAttribute("tag");
                     media += " " + el.GetAttribute("crypto-suite");
                     media += " " + el.GetAttribute("key-params");
-                    if (el.GetAttribute("session-params") != null)
+                    if (!string.IsNullOrEmpty(el.GetAttribute("session-params")))
                     {
                         media += " " + el.GetAttribute("session-params");
                     }
@@ -745,7 +745,7 @@ namespace Rainbow.Jingle
                         foreach (XmlNode param in encryption)
                         {
                             XmlElement paramEle = param as XmlElement;
-                            if (paramEle.GetAttribute("name") != null)
+                            if (!string.IsNullOrEmpty(paramEle.GetAttribute("name")))
                             {
                                 paramList.Add(paramEle.GetAttribute("name") + "=" + paramEle.GetAttribute("value"));
                             }
@@ -766,7 +766,7 @@ namespace Rainbow.Jingle
                 }
             }
             // xep-0293
-            media += RtcpFbFromJingle(descNode as XmlElement, "*");
+            media += RtcpFbFromJingle(desc, "*");
 
             items = SDPUtil.SearchNodes(desc, "rtp-hdrext[urn:xmpp:jingle:apps:rtp:rtp-hdrext:0]");
             if (items != null && items.Count > 0)
@@ -791,7 +791,7 @@ namespace Rainbow.Jingle
 
                     if (encryption != null && encryption.Count > 0)
                     {
-                        foreach (XmlNode param in items)
+                        foreach (XmlNode param in encryption)
                         {
                             el = param as XmlElement;
                             if (!string.IsNullOrEmpty(el.GetAttribute("name")) && !string.IsNullOrEmpty(el.GetAttribute("value")))

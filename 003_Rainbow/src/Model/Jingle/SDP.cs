@@ -667,13 +667,13 @@ namespace Rainbow.Model.Jingle
             string ret = "";
             XmlElement rtcpFbElem;
 
-            // Only the first trr-int element is used. It is always written with the "*" payload
-            // type whatever payloadtype is, and its value defaults to 0.
+            // Only the first trr-int element is used. It is written with the given payload type,
+            // and its value defaults to 0.
             List<XmlNode> nodes = SDPUtil.SearchNodes(elem, "rtcp-fb-trr-int[urn:xmpp:jingle:apps:rtp:rtcp-fb:0]", true);
             if(nodes.Count > 0)
             {
                 rtcpFbElem = nodes[0] as XmlElement;
-                ret += "a=rtcp-fb:" + "*" + " " + "trr-int" + " ";
+                ret += "a=rtcp-fb:" + payloadtype + " " + "trr-int" + " ";
                 if(!string.IsNullOrEmpty(rtcpFbElem.GetAttribute("value")))
                 {
                     ret += rtcpFbElem.GetAttribute("value");
@@ -1028,7 +1028,7 @@ namespace Rainbow.Model.Jingle
                         foreach (XmlNode subNode in subNodes)
                         {
                             transport = subNode as XmlElement;
-                            if (transport.GetAttribute("name") != null)
+                            if (!string.IsNullOrEmpty(transport.GetAttribute("name")))
                             {
                                 parameters.Add(transport.GetAttribute("name") + "=" + transport.GetAttribute("value"));
                             }
