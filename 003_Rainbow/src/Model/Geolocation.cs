@@ -96,10 +96,10 @@ namespace Rainbow.Model
             try
             {
                 // The object initializer runs after the parameterless constructor, so a missing
-                // "datum" overwrites "WGS84" with "".
+                // "datum" takes the "WGS84" default here.
                 return new Geolocation
                 {
-                    Datum = UtilJson.AsString(jsonNode, "datum", ""),
+                    Datum = UtilJson.AsString(jsonNode, "datum", "WGS84"),
                     Altitude = UtilJson.AsDouble(jsonNode, "altitude", 0),
                     Longitude = UtilJson.AsDouble(jsonNode, "longitude", 0),
                     Latitude = UtilJson.AsDouble(jsonNode, "latitude", 0),
