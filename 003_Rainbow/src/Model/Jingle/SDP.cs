@@ -732,7 +732,7 @@ namespace Rainbow.Model.Jingle
                         {
                             gDefs.Add((childNode as XmlElement).GetAttribute("name"));
                         }
-                        Raw += "a=group:" + ((gElem.GetAttribute("semantics") != null) ? gElem.GetAttribute("semantics") : gElem.GetAttribute("type")) + " " + string.Join(" ", gDefs) + "\r\n";
+                        Raw += "a=group:" + ((!string.IsNullOrEmpty(gElem.GetAttribute("semantics"))) ? gElem.GetAttribute("semantics") : gElem.GetAttribute("type")) + " " + string.Join(" ", gDefs) + "\r\n";
                     }
                 }
             }
@@ -935,8 +935,8 @@ namespace Rainbow.Model.Jingle
                         ret += "a=fingerprint:" + tr.GetAttribute("hash");
                         ret += " " + tr.InnerText;
                         ret += "\r\n";
-                        // An a=setup line is emitted after each fingerprint.
-                        if (tr.GetAttribute("setup") != null)
+                        // An a=setup line is emitted after each fingerprint that carries a setup value.
+                        if (!string.IsNullOrEmpty(tr.GetAttribute("setup")))
                         {
                             ret += "a=setup:" + tr.GetAttribute("setup") + "\r\n";
                         }
@@ -1003,7 +1003,7 @@ namespace Rainbow.Model.Jingle
                     ret += "a=crypto:" + element.GetAttribute("tag");
                     ret += " " + element.GetAttribute("crypto-suite");
                     ret += " " + element.GetAttribute("key-params");
-                    if (element.GetAttribute("session-params") != null)
+                    if (!string.IsNullOrEmpty(element.GetAttribute("session-params")))
                     {
                         ret += " " + element.GetAttribute("session-params");
                     }
