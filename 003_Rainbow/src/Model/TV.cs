@@ -87,7 +87,7 @@ namespace Rainbow.Model
 
         public string ToLogString(string details = "medium")
         {
-            return this.ToStringInternal(false, details);
+            return this.ToStringInternal(true, details);
         }
 
         /// <summary>
