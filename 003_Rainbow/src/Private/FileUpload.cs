@@ -72,8 +72,9 @@ namespace Rainbow.Private
         private void UploadSmallFile()
         {
             // Transform the file into byte array :
+            byte[] data;
             if (fileStream == null)
-                _ = File.ReadAllBytes(filePath);
+                data = File.ReadAllBytes(filePath);
             else
             {
                 using (MemoryStream memoryStream = new())
@@ -82,7 +83,7 @@ namespace Rainbow.Private
                     fileStream.Position = 0;
                     // copy from the current position which is at the end by default after the file has been read (like to a queue).
                     fileStream.CopyTo(memoryStream);
-                    _ = memoryStream.ToArray();
+                    data = memoryStream.ToArray();
                 }
             }
 
@@ -101,7 +102,7 @@ namespace Rainbow.Private
 
                     // Inform the caller that the upload fails
                     Util.Raise(FileUploadUpdated, this, new FileUploadEventArgs(ref fileDescriptor, fileDescriptor.Size, peerId, peerType, false, false));
-                }, null, null, "application/json", null, true, null, "application/json", 200);
+                }, null, data, "application/json", null, true, null, "application/json", 200);
         }
 
         private async void UploadBigFile()
@@ -133,7 +134,7 @@ namespace Rainbow.Private
                     try
                     {
                         // here we can just read one part in memory
-                        _ = binaryReader.ReadBytes(BytesToRead);
+                        byte[] data = binaryReader.ReadBytes(BytesToRead);
 
                         partNumber++;
                         uploadSize += BytesToRead;
@@ -141,7 +142,7 @@ namespace Rainbow.Private
                         // PUT Url call to the Rainbow .net server
                         string resource = $"api/rainbow/fileserver/v1.0/files/{fileDescriptor.Id}/parts/{partNumber}";
                         string method = "PUT";
-                        SdkResult<string> _response = await Util.RestRequestAsync(application.HttpClient, resource, method, null, null, "application/octet-stream", null, true, null, "application/json", 200);
+                        SdkResult<string> _response = await Util.RestRequestAsync(application.HttpClient, resource, method, null, data, "application/octet-stream", null, true, null, "application/json", 200);
 
                         if (_response.Result.Success)
                             Util.Raise(FileUploadUpdated, this, new FileUploadEventArgs(ref fileDescriptor, uploadSize, peerId, peerType, true, false));
