@@ -14,7 +14,7 @@ namespace Rainbow.Private
 {
     /// <summary>
     /// Per-conversation message cache kept in date order, with paging state for archive queries.
-    /// All list access except GetLastMessage goes through lockDictionnary.
+    /// All list access goes through lockDictionnary.
     /// </summary>
     internal class MessagesPool
     {
@@ -169,8 +169,11 @@ namespace Rainbow.Private
         /// <returns></returns>
         internal Message GetLastMessage()
         {
-            // Not locked, and First throws InvalidOperationException when the pool is empty.
-            return messagesListOrderByDate.First();
+            // Returns null when the pool is empty.
+            lock (lockDictionnary)
+            {
+                return messagesListOrderByDate.FirstOrDefault();
+            }
         }
 
         internal Message GetMessageById(string messageId)
