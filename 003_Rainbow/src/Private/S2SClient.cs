@@ -450,7 +450,7 @@ namespace Rainbow.Private
                 else if (message.ReplaceId != null)
                 {
                     method = "PUT";
-                    url = $"api/rainbow/ucs/v1.0/connections/{currentS2SConnection.Id}/conversations/{conversation.Id}/messages/{message.Id}";
+                    url = $"api/rainbow/ucs/v1.0/connections/{currentS2SConnection.Id}/conversations/{conversation.Id}/messages/{message.ReplaceId}";
                 }
                 else
                 {
@@ -474,7 +474,7 @@ namespace Rainbow.Private
                 }
                 return new SdkResult<bool>(true);
             }
-            return new SdkResult<bool>(sdkResult.Success);
+            return new SdkResult<bool>(sdkResult.Result);
         }
 
         internal async Task<bool> RequestArchivedMessagesAsync(string conversationId, string queryId, int number, string before = null)
