@@ -124,8 +124,7 @@ namespace Rainbow.Private
 
         internal async Task<bool> RequestArchivedMessagesAsync(string jid, string queryId, int number, bool isBubble, string? before = null, bool useBulk = false)
         {
-            // With no client, the null-conditional yields a null task here.
-            return await xmppClient?.RequestArchivedMessagesAsync(jid, queryId, number, isBubble, before, null, useBulk);
+            return xmppClient is not null && await xmppClient.RequestArchivedMessagesAsync(jid, queryId, number, isBubble, before, null, useBulk);
         }
 
         internal async Task<SdkResult<int>> DeleteAllArchivedMessagesAsync(string with, string queryId, string toJid)
@@ -153,7 +152,7 @@ namespace Rainbow.Private
                     {
                         // search for <fin xmlns='urn:xmpp:mam:2' complete='true' queryid='mam@@1'><set xmlns='http://jabber.org/protocol/rsm'><max>1</max></set></fin>
                         if (iq.Data["fin"] != null && iq.Data["fin"]["set"] != null && iq.Data["fin"]["set"]["count"] != null)
-                            result = new SdkResult<int>(Int16.Parse(iq.Data["fin"]["set"]["count"].InnerText));
+                            result = new SdkResult<int>(Int32.Parse(iq.Data["fin"]["set"]["count"].InnerText));
                         else
                             result = new SdkResult<int>(SdkInternalError.FromInternalError(SdkInternalErrorEnum.OPERATION_FAILED, [
                                 "Cannot parse the Query result",
@@ -180,7 +179,7 @@ namespace Rainbow.Private
 
         internal async Task<bool> RequestCallLogsAsync(string queryId, int number, string? before = null)
         {
-            return await xmppClient?.RequestCallLogsAsync(queryId, number, before, null);
+            return xmppClient is not null && await xmppClient.RequestCallLogsAsync(queryId, number, before, null);
         }
 
         internal bool IsLogged()
@@ -334,11 +333,18 @@ namespace Rainbow.Private
             xmppClient.ChannelManagement -= this.XmppClient_ChannelManagement;
             xmppClient.ChanneItemManagement -= this.XmppClient_ChanneItemManagement;
             xmppClient.GroupManagement -= this.XmppClient_GroupManagement;
+            xmppClient.RecordingFile -= this.XmppClient_RecordingFile;
+            xmppClient.OpenInvite -= this.XmppClient_OpenInvite;
+            xmppClient.SupervisionGroup -= this.XmppClient_SupervisionGroup;
+            xmppClient.SynchroProviderStatus -= this.XmppClient_SynchroProviderStatus;
+            xmppClient.UserSetting -= this.XmppClient_UserSetting;
             xmppClient.ChatStateChanged -= this.XmppClient_ChatStateChanged;
             xmppClient.Message -= this.XmppClient_Message;
             xmppClient.MessageDeliveryReceived -= this.XmppClient_MessageDeliveryReceived;
             xmppClient.MessagesAllRead -= this.XmppClient_MessagesAllRead;
             xmppClient.AlertMessageDeliveryReceived -= this.XmppClient_AlertMessageDeliveryReceived;
+            xmppClient.AckMessage -= this.XmppClient_AckMessage;
+            xmppClient.ApplicationMessage -= this.XmppClient_ApplicationMessage;
             xmppClient.MessageArchiveResultsRetrieved -= this.XmppClient_MessageArchiveResultsRetrieved;
             xmppClient.MessageArchiveManagementResult -= this.XmppClient_MessageArchiveManagementResult;
             xmppClient.MessagesAllDeleted -= this.XmppClient_MessagesAllDeleted;
@@ -356,6 +362,7 @@ namespace Rainbow.Private
             xmppClient.PBXCallsInProgress -= this.XmppClient_PBXCallsInProgress;
             xmppClient.HubTelephonyForwardUpdated -= this.XmppClient_HubTelephonyForwardUpdated;
             xmppClient.HubTelephonyRoutingUpdated -= this.XmppClient_HubTelephonyRoutingUpdated;
+            xmppClient.HubTelephonyEvent -= this.XmppClient_HubTelephonyEvent;
             xmppClient.ConferenceUpdated -= this.XmppClient_ConferenceUpdated;
             xmppClient.AdHocCommandReceived -= this.XmppClient_AdHocCommandReceived;
             xmppClient.JingleMessageInitiationReceived -= this.XmppClient_JingleMessageInitiationReceived;
@@ -397,7 +404,7 @@ namespace Rainbow.Private
             // The nickname is the login jid plus our resource, so each resource joins as a
             // distinct occupant.
             var nickName = currentContactJid + "/" + clientResourceId;
-            return await xmppClient?.JoinRoomAsync(roomJid, nickName);
+            return xmppClient is not null && await xmppClient.JoinRoomAsync(roomJid, nickName);
         }
 
         internal async Task<bool> SetPresenceLevelAsync(string presenceLevel, string details = "", int priority = 5)
@@ -479,7 +486,7 @@ namespace Rainbow.Private
 
                 // The priority is narrowed to sbyte, so values outside -128..127 wrap around. For
                 // example, 200 becomes -56.
-                result = await xmppClient?.SetStatusAsync(availability, personalMessage, (sbyte)priority, xmlElement);
+                result = xmppClient is not null && await xmppClient.SetStatusAsync(availability, personalMessage, (sbyte)priority, xmlElement);
 
                 // The monitoring request is sent only after the presence itself succeeded. Its
                 // outcome then becomes the method's result, so a failed enable reports false even
@@ -507,7 +514,7 @@ namespace Rainbow.Private
 
         internal async Task<SdkResult<bool>> SetChatStateAsync(string jid, MessageType type, ChatState chatState)
         {
-            var result = await xmppClient?.SetChatStateAsync(jid, type, chatState);
+            var result = xmppClient is not null && await xmppClient.SetChatStateAsync(jid, type, chatState);
             if (result)
                 return new SdkResult<bool>(true);
 
@@ -561,7 +568,7 @@ namespace Rainbow.Private
 
         internal async Task<bool> SendIqResponseAsync(IqType type, string id, string toFullJid, string fromFullJid, System.Xml.XmlElement data)
         {
-            return await xmppClient?.IqResponseAsync(type, id, toFullJid, fromFullJid, data, customNameSpace: null);
+            return xmppClient is not null && await xmppClient.IqResponseAsync(type, id, toFullJid, fromFullJid, data, customNameSpace: null);
         }
 
         internal Sharp.Xmpp.Im.Message BuildXmppMessage(ref Model.Message message, bool useMessageEditionAndDeletionV2)
@@ -747,7 +754,7 @@ namespace Rainbow.Private
 
         internal async Task<bool> SendXmppMessageAsync(Sharp.Xmpp.Im.Message imMessage)
         {
-            return await xmppClient?.SendMessageAsync(imMessage);
+            return xmppClient is not null && await xmppClient.SendMessageAsync(imMessage);
         }
 
         internal async Task<SdkResult<bool>> MarkMessageAsReadAsync(string jid, string messageId, string conversationType, TimeSpan span=default)
@@ -764,7 +771,7 @@ namespace Rainbow.Private
             // it right away.
             if (span != TimeSpan.Zero)
                 await Task.Delay(span);
-            var result = await xmppClient?.MarkMessageAsReadAsync(jid, messageId, type);
+            var result = xmppClient is not null && await xmppClient.MarkMessageAsReadAsync(jid, messageId, type);
             if (result)
                 return new SdkResult<bool>(true);
 
@@ -785,7 +792,7 @@ namespace Rainbow.Private
             // Same delay rule as MarkMessageAsReadAsync.
             if (span != TimeSpan.Zero)
                 await Task.Delay(span);
-            var result = await xmppClient?.MarkMessageAsReceiveAsync(jid, messageId, type);
+            var result = xmppClient is not null && await xmppClient.MarkMessageAsReceiveAsync(jid, messageId, type);
             if (result)
                 return new SdkResult<bool>(true);
 
@@ -796,42 +803,42 @@ namespace Rainbow.Private
 
         internal async Task<bool> SendJingleMessageAsync(JingleMessage jingleMessage)
         {
-            return await xmppClient?.SendJingleMessageAsync(jingleMessage);
+            return xmppClient is not null && await xmppClient.SendJingleMessageAsync(jingleMessage);
         }
 
         internal async Task<bool> DeleteCallLogAsync(string callId)
         {
-            return await xmppClient?.DeleteCallLogAsync(callId);
+            return xmppClient is not null && await xmppClient.DeleteCallLogAsync(callId);
         }
 
         internal async Task<bool> DeleteCallsLogForContactAsync(string jid)
         {
-            return await xmppClient?.DeleteCallsLogForContactAsync(jid);
+            return xmppClient is not null && await xmppClient.DeleteCallsLogForContactAsync(jid);
         }
 
         internal async Task<bool> DeleteAllCallsLogAsync()
         {
-            return await xmppClient?.DeleteAllCallsLogAsync();
+            return xmppClient is not null && await xmppClient.DeleteAllCallsLogAsync();
         }
 
         internal async Task<bool> MarkCallLogAsReadAsync(string callId)
         {
-            return await xmppClient?.MarkCallLogAsReadAsync(callId);
+            return xmppClient is not null && await xmppClient.MarkCallLogAsReadAsync(callId);
         }
 
         internal async Task<bool> AskPbxAgentInfoAsync(string to)
         {
-            return await xmppClient?.AskPbxAgentInfoAsync(to);
+            return xmppClient is not null && await xmppClient.AskPbxAgentInfoAsync(to);
         }
 
         internal async Task<bool> AskVoiceMessagesNumberAsync(string to)
         {
-            return await xmppClient?.AskVoiceMessagesNumberAsync(to);
+            return xmppClient is not null && await xmppClient.AskVoiceMessagesNumberAsync(to);
         }
 
         internal async Task<bool> AskPBXCallsInProgressAsync(string to, bool onSecondary)
         {
-            return await xmppClient?.AskPBXCallsInProgressAsync(to, onSecondary);
+            return xmppClient is not null && await xmppClient.AskPBXCallsInProgressAsync(to, onSecondary);
         }
 
         internal void GetResumeStreamInfo(out string resumeId, out uint lastStanzaReceivedHandled, out uint lastStanzaSentHandled)
