@@ -1039,7 +1039,6 @@ namespace Rainbow
                         // Finally tell the clients that all messages has been parsed and save in the pool
                         var resultEventArgs = new MessageArchiveManagementResultEventArgs(queryId, MamResult.Completed, totalCount, mamFirst, mamLast, false);
                         im.S2SMessageArchiveManagementResult(this, resultEventArgs);
-                        im.S2SMessageArchiveManagementResult(this, resultEventArgs);
                         return true;
                     }
                 }
