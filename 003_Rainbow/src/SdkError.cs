@@ -243,7 +243,7 @@ namespace Rainbow
                     {
                         // Display Exception msg
                         responseContent = logElementSeparator + "Exception:" + Util.CR + Util.SerializeException(ExceptionError);
-                        if (string.IsNullOrEmpty(responseContent))
+                        if (ExceptionError == null)
                         {
                             responseContent = logElementSeparator + ResponseContent;
                         }
@@ -302,10 +302,11 @@ namespace Rainbow
                     // For an HTML body only its length is logged, so a 5000-character page becomes
                     // "HTML page returned - Length:[5000]". This runs before the "Response
                     // Content:" prefix is added.
-                    if (ResponseContentType == "text/html" && !string.IsNullOrWhiteSpace(responseContent))
+                    if (ResponseContentType == "text/html" && !string.IsNullOrWhiteSpace(ResponseContent)
+                        && (Type == SdkErrorType.NoError || (Type == SdkErrorType.Exception && ExceptionError == null)))
                     {
                         // HTML page returned, reduce log
-                        responseContent = $"HTML page returned - Length:[{responseContent.Length}]";
+                        responseContent = $"HTML page returned - Length:[{ResponseContent.Length}]";
                     }
                 }
 
