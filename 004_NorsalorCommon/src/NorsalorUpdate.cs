@@ -393,7 +393,7 @@ namespace Norsalor.Common
                 {
                     string newFileVersion = versionInfo.FileVersion.Trim();
                     Version versionExpected = new Version(Info.Version);
-                    Version versionToCompare = new Version(newFileVersion);
+                    Version.TryParse(newFileVersion, out Version versionToCompare);
                     if(versionExpected != versionToCompare)
                     {
                         log.LogWarning("The file downloaded has not the version specified");
