@@ -104,11 +104,13 @@ namespace Norsalor.Wpf
                 // Open the URL in the default browser 
                 var uri = e.Uri.AbsoluteUri;
                 Process process = null;
+                bool opened = false;
                 try
                 {
                     // On .NET 8 Process.Start with a bare URL does not use the shell and normally
                     // throws, so the shell retry is the path that usually opens the link.
                     process = Process.Start(uri);
+                    opened = true;
                 }
                 catch
                 {
@@ -116,6 +118,7 @@ namespace Norsalor.Wpf
                     try
                     {
                         process = Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true });
+                        opened = true;
                     }
                     catch
                     {
@@ -123,9 +126,11 @@ namespace Norsalor.Wpf
                     }
                 }
 
-                // The status is only reported as URL_USED when a process was actually started; if
+                process?.Dispose();
+
+                // The status is only reported as URL_USED when a start attempt succeeded; if
                 // both attempts fail the alert stays on screen.
-                if (process != null)
+                if (opened)
                 {
                     ChangeAlertStatus(AlertStatusEnum.URL_USED);
                     HideWindow();
