@@ -212,7 +212,9 @@ namespace Norsalor.Wpf
                     // ratio.
                     if (ConvertToIcon(stream, ms, 16, true))
                     {
+                        var previousIcon = notifyIcon.Icon;
                         notifyIcon.Icon = new Icon(ms);
+                        previousIcon?.Dispose();
                     }
                 }
             }
@@ -493,7 +495,10 @@ namespace Norsalor.Wpf
             {
                 if (stream != null)
                 {
-                    img = System.Drawing.Image.FromStream(stream);
+                    using (var loaded = System.Drawing.Image.FromStream(stream))
+                    {
+                        img = new Bitmap(loaded);
+                    }
                 }
             }
 
@@ -549,7 +554,7 @@ namespace Norsalor.Wpf
         public static bool ConvertToIcon(Stream input, Stream output, int size = 16, bool preserveAspectRatio = false)
         {
             // Load the bitmap
-            Bitmap bm = (Bitmap)System.Drawing.Image.FromStream(input);
+            using Bitmap bm = (Bitmap)System.Drawing.Image.FromStream(input);
             if (bm is not null)
             {
                 int width = size;
@@ -562,7 +567,7 @@ namespace Norsalor.Wpf
                 }
 
                 // Resize the image
-                var resizedImage = new Bitmap(bm, new System.Drawing.Size(width, height));
+                using var resizedImage = new Bitmap(bm, new System.Drawing.Size(width, height));
 
                 // Make a memory stream to hold the output
                 if (resizedImage is not null)
@@ -615,7 +620,7 @@ namespace Norsalor.Wpf
             bool retVal = false;
             using (FileStream inputStream = new System.IO.FileStream(inputPath, System.IO.FileMode.Open))
             {
-                using (FileStream outputStream = new System.IO.FileStream(outputPath, System.IO.FileMode.OpenOrCreate))
+                using (FileStream outputStream = new System.IO.FileStream(outputPath, System.IO.FileMode.Create))
                 {
                     retVal = ConvertToIcon(inputStream, outputStream, size, preserveAspectRatio);
                 }
