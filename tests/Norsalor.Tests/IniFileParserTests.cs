@@ -12,7 +12,7 @@ namespace Norsalor.Tests
             string path = Path.GetTempFileName();
             try
             {
-                File.WriteAllText(path, "; settings\n[Debug]\nDomain=localhost:5001\n\n[Norsalor]\nUpdateURL=https://localhost/update.ini\n");
+                File.WriteAllText(path, "; settings\n[Debug]\nDomain =localhost:5001\n\n[Norsalor]\nUpdateURL=https://localhost/update.ini\n[Debug]\nThrowException=true\n");
                 var ini = IniFileParser.FromFile(path);
 
                 Assert.Equal("localhost:5001", ini.GetValue("Domain", "debug"));
@@ -28,6 +28,8 @@ namespace Norsalor.Tests
                 Assert.Equal("key=1", saved.GetValue("ActivationKey", "Norsalor"));
                 Assert.Equal("https://localhost/update.ini", saved.GetValue("UpdateURL", "Norsalor"));
                 Assert.Equal("abc", saved.GetValue("Token", "Auth"));
+                Assert.Equal("localhost:5001", saved.GetValue("Domain", "Debug"));
+                Assert.Equal("true", saved.GetValue("ThrowException", "Debug"));
                 Assert.StartsWith("; settings", File.ReadAllText(path));
             }
             finally
