@@ -34,7 +34,7 @@ namespace Rainbow
             "presence"
         });
 
-        private readonly object locTv = new object();
+        private readonly object lockBot = new object();
 
         private readonly object lockTV = new object();
 
@@ -1918,7 +1918,7 @@ namespace Rainbow
                 return null;
             }
 
-            lock (locTv)
+            lock (lockBot)
             {
                 return botsListSorted.Find((Bot b) => b.Peer.Id == botId);
             }
@@ -1932,7 +1932,7 @@ namespace Rainbow
             }
 
             string botId = null;
-            lock (locTv)
+            lock (lockBot)
             {
                 string basicNodeJid = Util.GetBasicNodeJid(botJid);
                 if (!botsListByBotBasicJidNode.TryGetValue(basicNodeJid, out botId))
@@ -1946,7 +1946,7 @@ namespace Rainbow
 
         public bool IsBotId(string id)
         {
-            lock (locTv)
+            lock (lockBot)
             {
                 return botsListSorted.Exists((Bot b) => b.Peer.Id == id);
             }
@@ -2330,7 +2330,7 @@ namespace Rainbow
                 return false;
             }
 
-            lock (locTv)
+            lock (lockBot)
             {
                 bot.Peer.DisplayName = comparers.NameFormat(bot.Peer.DisplayName);
                 botsListSorted.RemoveAll((Bot b) => b.Peer.Id == bot.Peer.Id);
@@ -2353,7 +2353,7 @@ namespace Rainbow
         /// </summary>
         private void Comparers_BotComparerUpdated()
         {
-            lock (locTv)
+            lock (lockBot)
             {
                 List<Bot> list = botsListSorted.ToList();
                 botsListSorted.Clear();
@@ -2615,7 +2615,7 @@ namespace Rainbow
         {
             if (restDisconnected)
             {
-                lock (locTv)
+                lock (lockBot)
                 {
                     botsListSorted.Clear();
                     botsListByBotBasicJidNode.Clear();
