@@ -1,6 +1,6 @@
 /*
  * Stand-in of the Apple AppKit API, not the real thing: the window, view, control, image, colour
- * and font members the macOS front-end (001_RenraFen) calls. Nothing is drawn: windows remember
+ * and font members the macOS front-end (RenraFen) calls. Nothing is drawn: windows remember
  * whether they are shown, controls keep their values. NSControl.PerformClick is an entry point for
  * tests (a click, or Enter in a text field); the window's CloseButton closes it as the user does.
  * NSImage.FromStream takes PNG, JPEG or GIF data only (magic bytes) and keeps the bytes.

@@ -1,6 +1,6 @@
 /*
  * Stand-in of the Apple AppKit API, not the real thing: the application, its events, the status
- * bar, menus, workspace, screen and sound members the macOS front-end (001_RenraFen) calls, with
+ * bar, menus, workspace, screen and sound members the macOS front-end (RenraFen) calls, with
  * plain behaviour. NSApplication.Main runs the main-thread queue until Terminate; RunModalForWindow
  * pumps it until StopModal while a loop runs, and only records the modal window otherwise.
  * NSMenu.PerformActionForItem is an entry point for tests; NSWorkspace records what it opens.

@@ -1,6 +1,6 @@
 /*
  * Stand-in of the Apple CoreAnimation API, not the real thing: the CALayer members the macOS
- * front-end (001_RenraFen) sets, kept as plain values.
+ * front-end (RenraFen) sets, kept as plain values.
  */
 using System.Runtime.InteropServices;
 using CoreGraphics;

@@ -1,6 +1,6 @@
 /*
  * Stand-in of the Apple CoreGraphics API, not the real thing: only the members the macOS front-end
- * (001_RenraFen) calls. Nothing is rendered: a bitmap context records what is drawn into it (fill
+ * (RenraFen) calls. Nothing is rendered: a bitmap context records what is drawn into it (fill
  * colours and images, in order) and ToImage hands that record over as a CGImage.
  */
 using System;

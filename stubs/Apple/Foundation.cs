@@ -1,6 +1,6 @@
 /*
  * Stand-in of the Apple Foundation API, not the real thing: only the members the macOS front-end
- * (001_RenraFen) calls, with plain behaviour. BeginInvokeOnMainThread queues to the loop that
+ * (RenraFen) calls, with plain behaviour. BeginInvokeOnMainThread queues to the loop that
  * NSApplication.Main runs (from NSApplication.Init on), or runs at once when no loop runs.
  * NSBundle reads Info.plist beside the program; NSUserDefaults reads
  * ~/Library/Preferences/<CFBundleIdentifier or program name>.plist.

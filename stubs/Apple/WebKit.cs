@@ -1,6 +1,6 @@
 /*
  * Stand-in of the Apple WebKit API, not the real thing: only the members the macOS front-end
- * (001_RenraFen) calls. Nothing is rendered. Every load asks the navigation delegate first, as
+ * (RenraFen) calls. Nothing is rendered. Every load asks the navigation delegate first, as
  * WebKit does: LoadHtmlString as a navigation to its base URL (about:blank without one), and
  * LoadRequest, the test entry point for "the user follows a link", to its URL.
  */

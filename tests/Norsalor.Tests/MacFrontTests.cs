@@ -64,7 +64,7 @@ namespace Norsalor.Tests
         {
             // The program as built in its own folder: the test folder takes Microsoft.Extensions.Logging from the
             // ASP.NET Core framework (for the stand-in server), which the program does not load.
-            string program = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Norsalor.Tests"), "001_RenraFen"), "RenraFen.dll");
+            string program = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Norsalor.Tests"), "RenraFen"), "RenraFen.dll");
             string home = PlatformServerFixture.NewFolder();
             Directory.CreateDirectory(Path.Combine(home, ".config"));
             var start = new ProcessStartInfo("dotnet") { ArgumentList = { program }, RedirectStandardOutput = true, RedirectStandardError = true };
