@@ -95,7 +95,7 @@ namespace RenraFen
             NorsalorCore.Instance.AlertReceived += NorsalorCore_AlertReceived;
             NorsalorCore.Instance.AlertExpired += NorsalorCore_AlertExpired;
 
-            notificationCenter = NSDistributedNotificationCenter.GetDefaultCenter() as NSDistributedNotificationCenter;
+            notificationCenter = NSDistributedNotificationCenter.GetDefaultCenter();
             notificationCenter.AddObserver(new NSString("com.apple.screenIsLocked"), delegate (NSNotification nsNotification) 
             {
                 SessionLockChanged(true);
