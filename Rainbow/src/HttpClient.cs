@@ -68,8 +68,8 @@ namespace Rainbow
         }
 
         /// <summary>
-        /// Overwrites any client already cached under the same key. The caller disposes the old one
-        /// beforehand.
+        /// Overwrites any client already cached under the same key. The caller has the old one
+        /// disposed once its timeout has passed.
         /// </summary>
         private void SetHttpClient(System.Net.Http.HttpClient client)
         {
@@ -385,50 +385,59 @@ namespace Rainbow
                 httpRequest.Headers.Authorization = httpRequestDescriptor.AuthenticationHeaderValue;
 
             // step 10 : get HttpClient
-            var client = GetHttpClient();
-            // A cached client is also rebuilt when the application reports a changed HTTP
-            // configuration, such as proxy or timeout. Only the main instance clears that flag, so
-            // a secondary rebuild leaves it set for the main one.
-            if ((client == null) || application.httpConfigurationUpdated)
+            // The check and the replacement run under the cache lock, so concurrent requests
+            // build one client and none is lost undisposed.
+            System.Net.Http.HttpClient client;
+            lock (lockHttpClients)
             {
-                if (mainHttpClient)
-                    application.httpConfigurationUpdated = false;
-
-                if (client != null)
+                client = GetHttpClient();
+                // A cached client is also rebuilt when the application reports a changed HTTP
+                // configuration, such as proxy or timeout. Only the main instance clears that flag, so
+                // a secondary rebuild leaves it set for the main one.
+                if ((client == null) || application.httpConfigurationUpdated)
                 {
-                    log.LogInformation("[HttpRequestAsync] HttpClient disposed");
-                    client.Dispose();
-                    client = null;
-                }
+                    if (mainHttpClient)
+                        application.httpConfigurationUpdated = false;
 
-                try
-                {
-                    var httpClientHandler = new HttpClientHandler
+                    if (client != null)
                     {
-                        Proxy = application.GetWebProxy()
-                    };
+                        // Requests already sent on the old client may still run on it: it is
+                        // disposed once its timeout has passed.
+                        log.LogInformation("[HttpRequestAsync] HttpClient disposed");
+                        var oldClient = client;
+                        _ = Task.Delay(oldClient.Timeout).ContinueWith(_ => oldClient.Dispose());
+                        client = null;
+                    }
 
-                    var isRunningMono = Global.IsRunningOnMono();
-                    log.LogDebug("[HttpRequestAsync] NOT Using NetStd 2.0 or 2.1 - MonoRuntime:[{IsRunningMono}]", isRunningMono);
-
-                    httpClientHandler.AutomaticDecompression = DecompressionMethods.All;
-                    httpClientHandler.SslProtocols = SslProtocols.Tls12 | SslProtocols.Tls13;
-                    httpClientHandler.MaxConnectionsPerServer = application.Restrictions.MaxConnectionsPerServer;
-
-                    // The client owns its handler (disposeHandler true), so disposing a replaced
-                    // client also disposes the old handler.
-                    client = new System.Net.Http.HttpClient(httpClientHandler, true)
+                    try
                     {
-                        Timeout = TimeSpan.FromMilliseconds(application.HttpRequestTimeout)
-                    };
-                    SetHttpClient(client);
-                }
-                catch (Exception e)
-                {
-                    log.LogError("[HttpRequestAsync] Exception when creating HttpClient / HttpClientHandler: [" + Util.SerializeException(e));
-                    // The request message is disposed on every early exit after it was created.
-                    httpRequest.Dispose();
-                    return new SdkResult<HttpResponseMessage>(e);
+                        var httpClientHandler = new HttpClientHandler
+                        {
+                            Proxy = application.GetWebProxy()
+                        };
+
+                        var isRunningMono = Global.IsRunningOnMono();
+                        log.LogDebug("[HttpRequestAsync] NOT Using NetStd 2.0 or 2.1 - MonoRuntime:[{IsRunningMono}]", isRunningMono);
+
+                        httpClientHandler.AutomaticDecompression = DecompressionMethods.All;
+                        httpClientHandler.SslProtocols = SslProtocols.Tls12 | SslProtocols.Tls13;
+                        httpClientHandler.MaxConnectionsPerServer = application.Restrictions.MaxConnectionsPerServer;
+
+                        // The client owns its handler (disposeHandler true), so disposing a replaced
+                        // client also disposes the old handler.
+                        client = new System.Net.Http.HttpClient(httpClientHandler, true)
+                        {
+                            Timeout = TimeSpan.FromMilliseconds(application.HttpRequestTimeout)
+                        };
+                        SetHttpClient(client);
+                    }
+                    catch (Exception e)
+                    {
+                        log.LogError("[HttpRequestAsync] Exception when creating HttpClient / HttpClientHandler: [" + Util.SerializeException(e));
+                        // The request message is disposed on every early exit after it was created.
+                        httpRequest.Dispose();
+                        return new SdkResult<HttpResponseMessage>(e);
+                    }
                 }
             }
 

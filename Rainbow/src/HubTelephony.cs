@@ -678,7 +678,7 @@ namespace Rainbow
 					if (available != null)
 						await AskSnapshotAsync(available, added, removed);
 				}
-			});
+			}).Unwrap();
 		}
 
 
@@ -1097,30 +1097,32 @@ namespace Rainbow
 						string state = deviceNode.GetAttribute("state");
 
 						HubDevice device;
-						// An unknown device id triggers a full reload of devices and snapshot
-						// instead of a local update; that reload is not awaited.
-						if (devices.TryGetValue(deviceId, out device))
+						// Read and update under the devices lock, as the rebuild in AskDevicesAsync.
+						lock (devices)
 						{
-							if (state == "inService")
+							// An unknown device id triggers a full reload of devices and snapshot
+							// instead of a local update; that reload is not awaited.
+							if (devices.TryGetValue(deviceId, out device))
 							{
-								device.InService = true;
-							}
-							else if (state == "outOfService")
-							{
-								device.InService = false;
+								if (state == "inService")
+								{
+									device.InService = true;
+								}
+								else if (state == "outOfService")
+								{
+									device.InService = false;
+								}
+								else
+								{
+									device.InService = null;
+								}
+								devices[deviceId] = device;
+								Util.RaiseEvent(() => HubDeviceUpdated, application, device);
 							}
 							else
 							{
-								device.InService = null;
+								AskDevicesThenSnapshotAsync();
 							}
-							// The handler runs outside the devices lock, so it can overlap with a
-							// rebuild in AskDevicesAsync.
-							devices[deviceId] = device;
-							Util.RaiseEvent(() => HubDeviceUpdated, application, device);
-						}
-						else
-						{
-							AskDevicesThenSnapshotAsync();
 						}
 					}
 				}

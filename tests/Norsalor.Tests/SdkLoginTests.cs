@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Net.Http.Json;
+using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Rainbow;
@@ -85,6 +88,28 @@ namespace Norsalor.Tests
             await PlatformServerFixture.WaitForAsync(() => states.Contains("disconnected") && application.IsConnected());
             Assert.Equal(1, await SessionsAsync("user-bob"));
             await application.LogoutAsync();
+        }
+        /// <summary>
+        /// A proxy change rebuilds the shared client on the next request, while another request
+        /// still waits for its answer on the old one.
+        /// </summary>
+        [Fact]
+        public async Task ARequestInFlightOutlivesTheClientRebuiltForAProxyChange()
+        {
+            var application = fixture.NewApplication();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var first = Util.RestRequestAsync(application.GetSecondaryHttpClient(), $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/", "GET", interruptIfNoConnexion: false);
+            using var connection = await listener.AcceptTcpClientAsync();
+            var stream = connection.GetStream();
+            Assert.True(await stream.ReadAsync(new byte[4096]) > 0);
+
+            application.SetWebProxy(null);
+            await Util.RestRequestAsync(application.GetSecondaryHttpClient(), $"https://{fixture.Server.Host}/update/UpdateInfo.ini", "GET", interruptIfNoConnexion: false);
+            await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: 2\r\n\r\n{}"));
+            var result = await first.WaitAsync(TimeSpan.FromSeconds(30));
+            listener.Stop();
+            Assert.True(result.Success, result.Result?.ToString());
         }
     }
 }
