@@ -1097,12 +1097,13 @@ namespace Rainbow
 						string state = deviceNode.GetAttribute("state");
 
 						HubDevice device;
-						// Read and update under the devices lock, as the rebuild in AskDevicesAsync.
+						bool known;
+						// Read and update under the devices lock, as the rebuild in AskDevicesAsync;
+						// the event and the reload run after it, as in AskSnapshotAsync.
 						lock (devices)
 						{
-							// An unknown device id triggers a full reload of devices and snapshot
-							// instead of a local update; that reload is not awaited.
-							if (devices.TryGetValue(deviceId, out device))
+							known = devices.TryGetValue(deviceId, out device);
+							if (known)
 							{
 								if (state == "inService")
 								{
@@ -1117,12 +1118,17 @@ namespace Rainbow
 									device.InService = null;
 								}
 								devices[deviceId] = device;
-								Util.RaiseEvent(() => HubDeviceUpdated, application, device);
 							}
-							else
-							{
-								AskDevicesThenSnapshotAsync();
-							}
+						}
+						// An unknown device id triggers a full reload of devices and snapshot
+						// instead of a local update; that reload is not awaited.
+						if (known)
+						{
+							Util.RaiseEvent(() => HubDeviceUpdated, application, device);
+						}
+						else
+						{
+							AskDevicesThenSnapshotAsync();
 						}
 					}
 				}
